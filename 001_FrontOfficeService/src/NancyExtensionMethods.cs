@@ -1,0 +1,68 @@
+using System;
+using Nancy;
+using System.Text;
+using System.Linq;
+using System.Threading;
+
+
+namespace FrontOfficeService
+{
+	public static class NancyExtensionMethods
+	{
+		public static void CallWithTimeout(this Action action, int timeoutMilliseconds)
+		{
+			Thread threadToKill = null;
+			var wrappedAction = new Action(() =>
+				{
+					threadToKill = Thread.CurrentThread;
+					action();
+				});
+
+			IAsyncResult result = wrappedAction.BeginInvoke(null, null);
+			if (result.AsyncWaitHandle.WaitOne(timeoutMilliseconds))
+			{
+				wrappedAction.EndInvoke(result);
+			}
+			else
+			{
+				threadToKill.Abort();
+				throw new TimeoutException();
+			}
+		}
+
+		public static String ToUtf8(this string unicodeString)
+		{
+			UTF8Encoding utf8 = new UTF8Encoding();
+			Byte[] encodedBytes = utf8.GetBytes(unicodeString);
+			return utf8.GetString(encodedBytes);
+		}
+
+		public static Response AsJsonException(this Nancy.IResponseFormatter response, Exception ex)
+		{
+			return response.AsJson(new { ok = false, mensaje = ex.Message, stack = ex.StackTrace }, HttpStatusCode.InternalServerError);
+		}
+
+
+		public static T GetValue<T>(this Request request, string clave, T valorDefecto = default(T))
+		{
+			Nancy.DynamicDictionary query = request.Query as Nancy.DynamicDictionary;
+			T valor = valorDefecto;
+			if (query.Contains(clave))
+			{
+				
+				if (typeof(T) == typeof(decimal) || typeof(T) == typeof(decimal) || typeof(T) == typeof(float) || typeof(T) == typeof(double) || typeof(T) == typeof(Double))
+					valor = stringToNumber<T>(query[clave]);
+				else
+					valor = query[clave];
+			}
+			return valor;
+		}
+
+		static T stringToNumber<T>(string str)
+		{
+			var valorNum = Lantavia.fo.AccesoDatos.ToNumber(str.ToString(), false);
+			return (T)(valorNum);
+
+		}
+	}
+}
