@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using Nancy.Hosting.Self;
 using Lantavia.fo;
-using Lantavia.TPVPC.Latente;
 using Microsoft.Win32;
 using FrontOfficeService.Services.Cashguard;
 using System.Collections.Generic;

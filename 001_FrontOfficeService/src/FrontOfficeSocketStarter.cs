@@ -1,4 +1,3 @@
-using Lantavia.TPVPC.Latente;
 using Lantavia.fo;
 using System;
 using System.Windows.Forms;

@@ -3,10 +3,6 @@ using System.IO;
 using Nancy;
 using System.Windows.Forms;
 using Lantavia.fo;
-using Lantavia.TPVPC.Latente;
-using Lantavia.TPVPC.Latente.Clases;
-using Lantavia.TPVPC.Latente.PagoExterno;
-using Lantavia.TPVPC.Latente.Utils;
 using System.Threading;
 
 namespace FrontOfficeService

@@ -37,6 +37,11 @@ namespace FrontOfficeService
 			return utf8.GetString(encodedBytes);
 		}
 
+		public static Response ToHtml(this string texto)
+		{
+			return "<html><head><meta charset=\"utf-8\"></head><body>" + System.Net.WebUtility.HtmlEncode(texto) + "</body></html>";
+		}
+
 		public static Response AsJsonException(this Nancy.IResponseFormatter response, Exception ex)
 		{
 			return response.AsJson(new { ok = false, mensaje = ex.Message, stack = ex.StackTrace }, HttpStatusCode.InternalServerError);

@@ -1,7 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using NHibernate;
-using Order_Man.Dispositivos;
 
 namespace Lantavia.fo
 {

@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
 using Lantavia.fo.Tablas;
-using Newtonsoft.Json;
 using Castle.ActiveRecord;
-using Castle.ActiveRecord.Queries;
 
 namespace Lantavia.fo
 {

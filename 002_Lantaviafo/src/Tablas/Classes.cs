@@ -4,10 +4,7 @@ using System.Collections.Generic;
 using System.Data.OleDb;
 using System.Linq;
 using System.Xml.XPath;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Converters;
 using System.IO.Compression;
-using Lantavia.Urano.utils;
 
 namespace Lantavia.fo.Tablas {
     /// <summary>

@@ -1,9 +1,4 @@
 using Castle.ActiveRecord;
-using NHibernate.Criterion;
-using NHibernate;
-using NHibernate.Cfg;
-using LANTAVIASingleton;
-using Lantavia.Logica.AccesoDatos;
 
 namespace Lantavia.fo.Tablas
 {

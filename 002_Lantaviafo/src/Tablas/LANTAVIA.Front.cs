@@ -4,21 +4,8 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Collections;
 using System.Linq.Expressions;
-using ICSfo;
-using te4.Clases;
-using Lantavia.fo.Buscadores;
-using ICSnet.Model.Utils;
 using System.Data.OleDb;
-using ActiveRecordExternalModel.Externals;
-using LANTAVIA.Externals.Model;
-using Lantavia.fo.Managers;
 using Lantavia.fo.Tablas;
-using te4.Tablas;
-using IBAR_BASE_DEL._783799491;
-using Common.ConexionSql;
-using te4.Impresoras;
-using te4.TPV;
-using te4.Tickets;
 
 
 namespace Lantavia.fo.Tablas

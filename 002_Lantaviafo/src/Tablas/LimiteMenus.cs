@@ -1,9 +1,5 @@
 using System;
 using Castle.ActiveRecord;
-using NHibernate.Criterion;
-using NHibernate;
-using NHibernate.Cfg;
-using Lantavia.Logica.AccesoDatos;
 
 namespace Lantavia.fo.Tablas
 {

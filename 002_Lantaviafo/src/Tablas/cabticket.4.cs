@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Castle.ActiveRecord;
-using NHibernate.Criterion;
 using System.Reflection;
 
 namespace Lantavia.fo.Tablas

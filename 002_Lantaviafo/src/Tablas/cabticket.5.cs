@@ -5,12 +5,7 @@ namespace Lantavia.fo.Tablas
     using System.Diagnostics;
     using System.Linq;
     using Castle.ActiveRecord;
-    using Castle.ActiveRecord.Framework;
-    using Castle.ActiveRecord.Queries;
 
-    using NHibernate.Criterion;
-    using Lantavia.fo.BBDD;
-    using Lantavia.fo.Clases;
 
     public partial class cabticket
     {

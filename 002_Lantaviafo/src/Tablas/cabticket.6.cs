@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Castle.ActiveRecord;
-using NHibernate.Criterion;
 using System.Xml.Serialization;
 using System.Data;
 using System.Data.SqlClient;
-using Newtonsoft.Json;
 
 namespace Lantavia.fo.Tablas
 {

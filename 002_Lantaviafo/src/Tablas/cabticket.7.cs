@@ -30,9 +30,7 @@ namespace Lantavia.fo.Tablas
                     this.ID.idTicket,
                     deviceSerialNumber,
                     liberar_mesa: true,
-                    cerrar_mesa: false,
-                    exportar_aunque_no_tenga_lineas: true,
-                    exportar_aunque_este_cerrado: exporta_aunque_este_cerrado
+                    exporta_aunque_este_cerrado: exporta_aunque_este_cerrado
                 );
             }
             //cambiamos la mesa en actualmesas (por si alguien la habia bloqueado)

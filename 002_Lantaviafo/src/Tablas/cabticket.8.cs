@@ -1,8 +1,4 @@
 using Castle.ActiveRecord;
-using NHibernate.Criterion;
-using NHibernate;
-using NHibernate.Cfg;
-using Lantavia.Logica.AccesoDatos;
 
 namespace Lantavia.fo.Tablas
 {
@@ -15,7 +11,8 @@ namespace Lantavia.fo.Tablas
         {
             Junto = 1,
             PartesIguales = 2,
-            Separado = 3
+            Separado = 3,
+            DATAFONO = 4
         }
     }
 }

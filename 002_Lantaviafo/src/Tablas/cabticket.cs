@@ -5,7 +5,6 @@ using System.Linq;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using Castle.ActiveRecord; 
-using LANTAVIA.Tablas;
 using Microsoft.CSharp.RuntimeBinder;
 
 namespace Lantavia.fo.Tablas

@@ -2,12 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Castle.ActiveRecord;
-using NHibernate.Criterion;
-using NHibernate;
-using NHibernate.Cfg;
-using LANTAVIASingleton;
-using Lantavia.Logica.AccesoDatos;
-using Order_Man.Utilidades;
 
 namespace Lantavia.fo.Tablas
 {

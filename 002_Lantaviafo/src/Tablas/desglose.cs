@@ -1,11 +1,6 @@
 using System;
 using System.Linq;
 using Castle.ActiveRecord;
-using NHibernate.Criterion;
-using NHibernate;
-using NHibernate.Cfg;
-using Lantavia.Logica.AccesoDatos;
-using LANTAVIASingleton;
 
 namespace Lantavia.fo.Tablas
 {

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using Castle.ActiveRecord;
 using Lantavia.fo;
-using Lantavia.Front.maestros;
-using Newtonsoft.Json.Linq;
 using System.Linq;
 
 namespace Lantavia.fo.Tablas {

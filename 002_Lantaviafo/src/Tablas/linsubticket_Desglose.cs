@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Castle.ActiveRecord;
-using NHibernate.Criterion;
 
 namespace Lantavia.fo.Tablas{
     /// <summary>

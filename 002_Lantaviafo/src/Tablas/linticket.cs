@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Castle.ActiveRecord;
 using System.Collections;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 
 namespace Lantavia.fo.Tablas
 {
@@ -186,7 +184,7 @@ namespace Lantavia.fo.Tablas
 
         public void InsertaCombinacion(int idArticuloCombinado, decimal aumentoPrecio)
         {
-            StoredProcedures.sp_AddSubLinTicket(ID.idLinea, ID.idTicket, ID.idTPV, idArticuloCombinado, aumentoPrecio);
+            StoredProcedures.sp_AddSubLinTicket(ID.idLinea, ID.idTicket, ID.idTPV, idArticuloCombinado, aumentoPrecio, 0, 0);
         }
 
         public void AddSubLinTicket(int idArticuloGenerico, decimal cantidad, int idTipoPlato,

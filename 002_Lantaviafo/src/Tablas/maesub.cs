@@ -3,11 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Castle.ActiveRecord;
-using NHibernate.Criterion;
-using NHibernate;
-using NHibernate.Cfg;
-using Lantavia.Logica.AccesoDatos;
-using LANTAVIASingleton;
 
 namespace Lantavia.fo.Tablas
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Castle.ActiveRecord;
-using NHibernate.Criterion;
 
 namespace Lantavia.fo.Tablas{
 	/// <summary>

@@ -1,6 +1,5 @@
 using System;
 using Nancy;
-using Nancy.ModelBinding;
 using Nancy.Hosting.Self;
 using System.Diagnostics;
 using System.Threading;

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using FrontOfficeService.Modules;
 using Lantavia.fo;
 using Lantavia.fo.Tablas;
+using Tablas = Lantavia.fo.Tablas;
 using Castle.ActiveRecord;
 
 namespace FrontOfficeService.Services.Mobile

@@ -4,10 +4,9 @@ using System.Diagnostics;
 using System.Linq;
 using System.Text;
 using Lantavia.fo;
-using LANTAVIA.Base;
 using Lantavia.fo.Tablas;
+using Tablas = Lantavia.fo.Tablas;
 
-using LANTAVIA.Shinka.Common;
 using System.Threading;
 
 namespace FrontOfficeService.Services.TPVPCLatente

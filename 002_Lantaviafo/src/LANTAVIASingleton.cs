@@ -1,0 +1,94 @@
+using System;
+using System.IO;
+
+namespace Lantavia.fo
+{
+    /// <summary>
+    /// Estado compartido del FrontOffice .NET: parámetros, log, conexión con el VB6 y acceso a datos.
+    /// </summary>
+    public class LANTAVIASingleton
+    {
+        public delegate void delegadoLog(string texto);
+        public delegate void delegadoErrorProvider(object sender, Exception e);
+
+        private static LANTAVIASingleton _instance;
+        private static readonly object _bloqueoLog = new object();
+
+        public delegadoLog _log;
+        public delegadoErrorProvider _errorProvider;
+
+        public static LANTAVIASingleton Instance
+        {
+            get
+            {
+                if (_instance == null) new LANTAVIASingleton();
+                return _instance;
+            }
+        }
+
+        /// <summary>
+        /// La primera instancia creada queda como Instance y deja preparado el acceso a datos.
+        /// </summary>
+        public LANTAVIASingleton()
+        {
+            if (_instance == null) _instance = this;
+            Parametros = new Parametros();
+            InicializarActiveRecord();
+        }
+
+        public Parametros Parametros { get; private set; }
+        public VB6 VB6 { get; set; }
+        public bool ModoInstalacion { get; set; }
+        public int UltimoCamarero { get; set; }
+
+        public int Empresa { get { return AccesoDatos.ToInt(Parametros.EMPRESA); } }
+        public int Restaurante { get { return AccesoDatos.ToInt(Parametros.RESTAURANTE); } }
+        public int TPV { get { return AccesoDatos.ToInt(Parametros.TPV); } }
+        public int SesionActual { get { return Parametros.SesionActual; } }
+        public DateTime FechaSesionActual { get { return Parametros.FechaActual; } }
+
+        public string IP_FrontOffice
+        {
+            get
+            {
+                string ip = Parametros.GetValor("IP_FrontOffice");
+                return ip == "" ? "127.0.0.1" : ip;
+            }
+        }
+
+        public void Log(string texto)
+        {
+            if (_log != null) _log(texto);
+            else Console.WriteLine(texto);
+        }
+
+        /// <summary>
+        /// Log de actividad: una línea con fecha en actividad.log, junto al programa.
+        /// </summary>
+        public void AnadirLog(string texto, int idCamarero)
+        {
+            string linea = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " [" + idCamarero + "] " + texto + Environment.NewLine;
+            lock (_bloqueoLog) File.AppendAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "actividad.log"), linea);
+        }
+
+        public void InicializarActiveRecord() { }
+
+        public bool FrontOfficeIniciando() { throw new NotImplementedException(); }
+
+        public bool ComCentral(int deviceSerialNumber = 0) { throw new NotImplementedException(); }
+
+        public string GetCadenaConexionBackOffice() { throw new NotImplementedException(); }
+
+        public string GetParametroServidor(string clave, string porDefecto) { throw new NotImplementedException(); }
+
+        public string getRutaImgsHTTP() { return "http://" + Parametros.IPAPACHE; }
+
+        /// <summary>
+        /// Punto de venta del camarero definido como comandero para ese terminal; 0 si no hay.
+        /// </summary>
+        public int getPuntoVentaComandero(int deviceSerialNumber)
+        {
+            return AccesoDatos.QueryScalar<int>("select idPV from camareros where Comandero='S' and Snr=@p0", 0, "", deviceSerialNumber.ToString());
+        }
+    }
+}

@@ -1,0 +1,22 @@
+#!/usr/bin/env bash
+# Starts what the programs and the tests need from stubs/, on this machine only (127.0.0.1):
+# the settings (Mono's registry folder), PostgreSQL standing in for the front-office SQL Server
+# with stubs/SqlServer/schema.sql, and MariaDB for the back office with stubs/BackOffice/schema.sql.
+# Each run loads the schemas anew. Source it: it exports MONO_REGISTRY_PATH.
+RAIZ=$(cd "$(dirname "${BASH_SOURCE[0]}")/.." && pwd)
+RUN=${BACKEND_RUN:-/tmp/backend-run}
+mkdir -p "$RUN" && chmod 777 "$RUN"
+export MONO_REGISTRY_PATH=$RUN/registro MONO_IOMAP=all
+rm -rf "$MONO_REGISTRY_PATH" && bash "$RAIZ/stubs/registro.sh" "$RAIZ/002_Lantaviafo/FrontOffice.reg" "$MONO_REGISTRY_PATH"
+
+# PostgreSQL (SQL Server stand-in) on 127.0.0.1:5433
+PGBIN=$(ls -d /usr/lib/postgresql/*/bin | tail -n 1)
+if ! "$PGBIN/pg_isready" -q -h 127.0.0.1 -p 5433; then
+  rm -rf "$RUN/pg" && mkdir -p "$RUN/pg" && chown postgres "$RUN/pg"
+  su postgres -s /bin/sh -c "'$PGBIN/initdb' -D '$RUN/pg' -A trust -U postgres" >/dev/null
+  su postgres -s /bin/sh -c "'$PGBIN/pg_ctl' -D '$RUN/pg' -l '$RUN/pg.log' -w -o \"-p 5433 -k '$RUN' -c listen_addresses=127.0.0.1\" start" >/dev/null
+fi
+psql -q -h 127.0.0.1 -p 5433 -U postgres -d postgres -v ON_ERROR_STOP=1 \
+  -c 'drop database if exists "FrontOffice" with (force)' -c 'create database "FrontOffice"' \
+  -c "do \$\$ begin if not exists (select from pg_roles where rolname = 'sa') then create role sa superuser login; end if; end \$\$" >/dev/null
+psql -q -h 127.0.0.1 -p 5433 -U postgres -d FrontOffice -v ON_ERROR_STOP=1 -f "$RAIZ/stubs/SqlServer/schema.sql" >/dev/null
