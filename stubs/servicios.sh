@@ -8,6 +8,8 @@ RUN=${BACKEND_RUN:-/tmp/backend-run}
 mkdir -p "$RUN" && chmod 777 "$RUN"
 export MONO_REGISTRY_PATH=$RUN/registro MONO_IOMAP=all
 rm -rf "$MONO_REGISTRY_PATH" && bash "$RAIZ/stubs/registro.sh" "$RAIZ/002_Lantaviafo/FrontOffice.reg" "$MONO_REGISTRY_PATH"
+BBDD=${BACKEND_BBDD:-FrontOffice}   # another name keeps one run's database apart from another's
+sed -i "s#>FrontOffice</value>#>$BBDD</value>#" "$MONO_REGISTRY_PATH/LocalMachine/software/lantavia/frontoffice/values.xml"
 
 # PostgreSQL (SQL Server stand-in) on 127.0.0.1:5433
 PGBIN=$(ls -d /usr/lib/postgresql/*/bin | tail -n 1)
@@ -17,6 +19,6 @@ if ! "$PGBIN/pg_isready" -q -h 127.0.0.1 -p 5433; then
   su postgres -s /bin/sh -c "'$PGBIN/pg_ctl' -D '$RUN/pg' -l '$RUN/pg.log' -w -o \"-p 5433 -k '$RUN' -c listen_addresses=127.0.0.1\" start" >/dev/null
 fi
 psql -q -h 127.0.0.1 -p 5433 -U postgres -d postgres -v ON_ERROR_STOP=1 \
-  -c 'drop database if exists "FrontOffice" with (force)' -c 'create database "FrontOffice"' \
+  -c "drop database if exists \"$BBDD\" with (force)" -c "create database \"$BBDD\"" \
   -c "do \$\$ begin if not exists (select from pg_roles where rolname = 'sa') then create role sa superuser login; end if; end \$\$" >/dev/null
-psql -q -h 127.0.0.1 -p 5433 -U postgres -d FrontOffice -v ON_ERROR_STOP=1 -f "$RAIZ/stubs/SqlServer/schema.sql" >/dev/null
+psql -q -h 127.0.0.1 -p 5433 -U postgres -d "$BBDD" -v ON_ERROR_STOP=1 -f "$RAIZ/stubs/SqlServer/schema.sql" >/dev/null
