@@ -18,7 +18,11 @@ namespace Lantavia.fo
         public static IEnumerable<dynamic> QueryDynamicList(string sql, string connectionString = "", params object[] parametros) { throw new NotImplementedException(); }
         public static int ExecuteNonQuery(string sql, string connectionString = "", params object[] parametros) { throw new NotImplementedException(); }
 
-        public static int ToInt(object valor, int porDefecto = 0) { throw new NotImplementedException(); }
+        public static int ToInt(object valor, int porDefecto = 0)
+        {
+            int resultado;
+            return int.TryParse(Convert.ToString(valor), out resultado) ? resultado : porDefecto;
+        }
         public static bool ToBoolean(object valor, bool porDefecto = false) { throw new NotImplementedException(); }
         public static decimal ToDecimal(object valor, decimal porDefecto) { throw new NotImplementedException(); }
         public static decimal ToDecimal(this float valor) { throw new NotImplementedException(); }
