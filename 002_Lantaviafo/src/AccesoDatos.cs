@@ -19,7 +19,19 @@ namespace Lantavia.fo
         public static int ExecuteNonQuery(string sql, string connectionString = "", params object[] parametros) { throw new NotImplementedException(); }
 
         public static int ToInt(object valor, int porDefecto = 0) { throw new NotImplementedException(); }
-        public static bool ToBoolean(object valor, bool porDefecto = false) { throw new NotImplementedException(); }
+        /// <summary>
+        /// bool tal cual; texto "true"/"false" o número (distinto de 0 es true); cualquier otra cosa, porDefecto.
+        /// </summary>
+        public static bool ToBoolean(object valor, bool porDefecto = false)
+        {
+            if (valor is bool) return (bool)valor;
+            bool b;
+            decimal d;
+            string texto = Convert.ToString(valor, System.Globalization.CultureInfo.InvariantCulture);
+            if (bool.TryParse(texto, out b)) return b;
+            if (decimal.TryParse(texto, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out d)) return d != 0;
+            return porDefecto;
+        }
         public static decimal ToDecimal(object valor, decimal porDefecto) { throw new NotImplementedException(); }
         public static decimal ToDecimal(this float valor) { throw new NotImplementedException(); }
         public static float ToFloat(object valor, float porDefecto) { throw new NotImplementedException(); }
