@@ -90,14 +90,16 @@ namespace Tests
 
         // La instrucción lleva el nombre del método que la envía y su respuesta vuelve como IDictionary.
         [Fact]
-        public void BuscaTicketServer_va_y_vuelve_por_el_FrontOffice()
+        public void VerifTicketLock_va_y_vuelve_por_el_FrontOffice()
         {
             using (var fo = new FrontOffice(18188))
             {
                 var vb6 = new VB6();
                 Assert.True(vb6.addSocketVB6(new SocketsVB6(18188, "127.0.0.1")));
-                Assert.Equal(42, new cabticket().BuscaTicketServer(42, 7));
-                Assert.True(fo.Espera("[18188] BuscaTicketServer(idTicket:42, OrdermanSnr:7)"));
+                string mensaje;
+                Assert.True(new cabticket().VerifTicketLock(1, 4, out mensaje, 7, 2));
+                Assert.Equal("", mensaje);
+                Assert.True(fo.Espera("[18188] VerifTicketLock(idSala:1, idMesa:4, OrdermanSnr:7, idCamarero:2)"));
             }
         }
 

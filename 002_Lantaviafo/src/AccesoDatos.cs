@@ -39,7 +39,17 @@ namespace Lantavia.fo
         public static string ToStringNumber(this decimal valor, string formato) { throw new NotImplementedException(); }
         public static string ToStringDateSQLFormat(DateTime fecha, bool soloFecha = true, string separador = "") { throw new NotImplementedException(); }
         public static string Traduce(string texto) { throw new NotImplementedException(); }
-        public static IDictionary ToDictionary<T>(T objeto) { throw new NotImplementedException(); }
+        /// <summary>
+        /// Copia de las entradas de un diccionario, o de las propiedades públicas de un objeto, para enviarla al VB6.
+        /// </summary>
+        public static IDictionary ToDictionary<T>(T objeto)
+        {
+            var d = new Dictionary<string, object>();
+            IDictionary origen = objeto as IDictionary;
+            if (origen != null) foreach (object c in origen.Keys) d[c.ToString()] = origen[c];
+            else foreach (var p in objeto.GetType().GetProperties()) d[p.Name] = p.GetValue(objeto, null);
+            return d;
+        }
     }
 
     /// <summary>
