@@ -69,18 +69,23 @@ namespace Lantavia.fo
             {
                 try
                 {
-                    if (_cliente == null) Conectar();
-                    _escritor.WriteLine(JsonConvert.SerializeObject(new { accion = accion, param = param }));
-                    string linea = _lector.ReadLine();
-                    if (linea == null) throw new IOException("El FrontOffice ha cerrado la conexión");
+                    string peticion = JsonConvert.SerializeObject(new { accion = accion, param = param });
+                    string linea;
+                    try
+                    {
+                        if (_cliente == null) Conectar();
+                        _escritor.WriteLine(peticion);
+                        linea = _lector.ReadLine();
+                        if (linea == null) throw new IOException("El FrontOffice ha cerrado la conexión");
+                    }
+                    catch (Exception)
+                    {
+                        _zombie = true;
+                        Cerrar();
+                        if (reiniciar != null) reiniciar();
+                        throw;
+                    }
                     return ToDiccionarioNET(JsonConvert.DeserializeObject<JObject>(linea, _formatoRespuesta));
-                }
-                catch (Exception)
-                {
-                    _zombie = true;
-                    Cerrar();
-                    if (reiniciar != null) reiniciar();
-                    throw;
                 }
                 finally
                 {
