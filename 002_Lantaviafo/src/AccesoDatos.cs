@@ -23,7 +23,19 @@ namespace Lantavia.fo
             int resultado;
             return int.TryParse(Convert.ToString(valor), out resultado) ? resultado : porDefecto;
         }
-        public static bool ToBoolean(object valor, bool porDefecto = false) { throw new NotImplementedException(); }
+        /// <summary>
+        /// bool tal cual; texto "true"/"false" o número (distinto de 0 es true); cualquier otra cosa, porDefecto.
+        /// </summary>
+        public static bool ToBoolean(object valor, bool porDefecto = false)
+        {
+            if (valor is bool) return (bool)valor;
+            bool b;
+            decimal d;
+            string texto = Convert.ToString(valor, System.Globalization.CultureInfo.InvariantCulture);
+            if (bool.TryParse(texto, out b)) return b;
+            if (decimal.TryParse(texto, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out d)) return d != 0;
+            return porDefecto;
+        }
         public static decimal ToDecimal(object valor, decimal porDefecto) { throw new NotImplementedException(); }
         public static decimal ToDecimal(this float valor) { throw new NotImplementedException(); }
         public static float ToFloat(object valor, float porDefecto) { throw new NotImplementedException(); }
@@ -31,7 +43,17 @@ namespace Lantavia.fo
         public static string ToStringNumber(this decimal valor, string formato) { throw new NotImplementedException(); }
         public static string ToStringDateSQLFormat(DateTime fecha, bool soloFecha = true, string separador = "") { throw new NotImplementedException(); }
         public static string Traduce(string texto) { throw new NotImplementedException(); }
-        public static IDictionary ToDictionary<T>(T objeto) { throw new NotImplementedException(); }
+        /// <summary>
+        /// Copia de las entradas de un diccionario, o de las propiedades públicas de un objeto, para enviarla al VB6.
+        /// </summary>
+        public static IDictionary ToDictionary<T>(T objeto)
+        {
+            var d = new Dictionary<string, object>();
+            IDictionary origen = objeto as IDictionary;
+            if (origen != null) foreach (object c in origen.Keys) d[c.ToString()] = origen[c];
+            else foreach (var p in objeto.GetType().GetProperties()) d[p.Name] = p.GetValue(objeto, null);
+            return d;
+        }
     }
 
     /// <summary>
