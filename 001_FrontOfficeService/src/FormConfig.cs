@@ -34,6 +34,8 @@ namespace FrontOfficeService
         }
         void FormConfig_Disposed(object sender, EventArgs e)
         {
+            // Con Mono el icono no se libera con el formulario; su finalizador falla al salir.
+            notifyIcon1.Dispose();
             if (frontOffice != null) frontOffice.Stop();
             if (nancyHost != null)
             {

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
 
 namespace Lantavia.fo
 {
@@ -31,7 +32,13 @@ namespace Lantavia.fo
         /// </summary>
         public LANTAVIASingleton()
         {
-            if (_instance == null) _instance = this;
+            if (_instance == null)
+            {
+                _instance = this;
+                // Los errores no capturados pasan a _errorProvider (el servicio los usa para reiniciarse).
+                AppDomain.CurrentDomain.UnhandledException += (s, e) => AvisarError(s, e.ExceptionObject as Exception);
+                TaskScheduler.UnobservedTaskException += (s, e) => { e.SetObserved(); AvisarError(s, e.Exception); };
+            }
             Parametros = new Parametros();
             InicializarActiveRecord();
         }
@@ -73,7 +80,18 @@ namespace Lantavia.fo
 
         public void InicializarActiveRecord() { }
 
-        public bool FrontOfficeIniciando() { throw new NotImplementedException(); }
+        void AvisarError(object sender, Exception e)
+        {
+            if (_errorProvider != null && e != null) _errorProvider(sender, e);
+        }
+
+        /// <summary>
+        /// Cierto mientras no haya ninguna instancia del FrontOffice conectada.
+        /// </summary>
+        public bool FrontOfficeIniciando()
+        {
+            return VB6 == null || VB6.SocketsVB6 == null || VB6.SocketsVB6.Count == 0;
+        }
 
         public bool ComCentral(int deviceSerialNumber = 0) { throw new NotImplementedException(); }
 
