@@ -22,3 +22,8 @@ psql -q -h 127.0.0.1 -p 5433 -U postgres -d postgres -v ON_ERROR_STOP=1 \
   -c "drop database if exists \"$BBDD\" with (force)" -c "create database \"$BBDD\"" \
   -c "do \$\$ begin if not exists (select from pg_roles where rolname = 'sa') then create role sa superuser login; end if; end \$\$" >/dev/null
 psql -q -h 127.0.0.1 -p 5433 -U postgres -d "$BBDD" -v ON_ERROR_STOP=1 -f "$RAIZ/stubs/SqlServer/schema.sql" >/dev/null
+
+# HKEY_CURRENT_USER (argument reg_current_user): Mono reads it from $HOME/.mono/registry/CurrentUser,
+# not from MONO_REGISTRY_PATH. Run with HOME=$RUN to read the same values there.
+mkdir -p "$RUN/.mono/registry"
+ln -sfn "$MONO_REGISTRY_PATH/LocalMachine" "$RUN/.mono/registry/CurrentUser"
