@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using Castle.ActiveRecord;
 
 namespace Lantavia.fo
 {
@@ -71,7 +73,17 @@ namespace Lantavia.fo
             lock (_bloqueoLog) File.AppendAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "actividad.log"), linea);
         }
 
-        public void InicializarActiveRecord() { }
+        /// <summary>
+        /// Registra en ActiveRecord todas las clases [ActiveRecord] de esta librería sobre la conexión
+        /// del FrontOffice de AccesoDatos. Sólo la primera llamada hace algo; la conexión se crea en
+        /// cada operación, con los parámetros de ese momento.
+        /// </summary>
+        public void InicializarActiveRecord()
+        {
+            if (ActiveRecordStarter.IsInitialized) return;
+            ActiveRecordStarter.Initialize(() => AccesoDatos.CrearConexion(),
+                typeof(LANTAVIASingleton).Assembly.GetTypes().Where(t => t.IsDefined(typeof(ActiveRecordAttribute), false)).ToArray());
+        }
 
         public bool FrontOfficeIniciando() { throw new NotImplementedException(); }
 
@@ -88,7 +100,7 @@ namespace Lantavia.fo
         /// </summary>
         public int getPuntoVentaComandero(int deviceSerialNumber)
         {
-            return AccesoDatos.QueryScalar<int>("select idPV from camareros where Comandero='S' and Snr=@p0", 0, "", deviceSerialNumber.ToString());
+            return AccesoDatos.QueryScalar<int>("select idPV from camareros where Comandero='S' and Snr=@p0", 0, "", deviceSerialNumber);
         }
     }
 }

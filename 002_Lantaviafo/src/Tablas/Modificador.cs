@@ -14,7 +14,15 @@ namespace Lantavia.fo.Tablas
         [Property]
         public string TextoLibre { get; set; }
 
-        public static IList<Modificador> GetModificadoresSubfamilia(int codigoSubfamilia) { throw new NotImplementedException(); }
+        /// <summary>
+        /// Modificadores de los artículos de la subfamilia.
+        /// </summary>
+        public static IList<Modificador> GetModificadoresSubfamilia(int codigoSubfamilia)
+        {
+            string sql = "select m.* from Modificador m inner join articulo_generico a on a.idArticuloGenerico=m.idArticulo " +
+                         "where a.Subfamilia=@p0 order by m.idArticulo, m.idModificador";
+            return AccesoDatos.Query<Modificador>(sql, "", true, codigoSubfamilia);
+        }
 
         [Serializable]
         public class ModificadorPk

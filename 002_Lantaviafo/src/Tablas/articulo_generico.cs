@@ -32,7 +32,19 @@ namespace Lantavia.fo.Tablas
         [Property]
         public int? Subfamilia { get; set; }
 
-        public static IList<articulo_generico> FindByGrupo(int idGrupo) { throw new NotImplementedException(); }
-        public static IList<articulo_generico> GetArticulosWhere(string where) { throw new NotImplementedException(); }
+        /// <summary>
+        /// Artículos de un grupo (tabla desglose), en el orden del desglose.
+        /// </summary>
+        public static IList<articulo_generico> FindByGrupo(int idGrupo)
+        {
+            string sql = "select a.* from articulo_generico a inner join desglose d on d.idArticulo=a.idArticuloGenerico " +
+                         "where d.idGrupo=@p0 order by d.orden, a.idArticuloGenerico";
+            return AccesoDatos.Query<articulo_generico>(sql, "", true, idGrupo);
+        }
+
+        public static IList<articulo_generico> GetArticulosWhere(string where)
+        {
+            return AccesoDatos.Query<articulo_generico>("select * from articulo_generico where " + where);
+        }
     }
 }

@@ -17,6 +17,9 @@ namespace Lantavia.fo.Tablas
 
         public decimal importe { get; set; }
 
-        public static IList<formaspago> GetFormasPago(int idFormaPago) { throw new NotImplementedException(); }
+        public static IList<formaspago> GetFormasPago(int idFormaPago)
+        {
+            return AccesoDatos.Query<formaspago>("select idFormaPago, Descripcion from formaspago where idFormaPago=@p0", "", true, idFormaPago);
+        }
     }
 }

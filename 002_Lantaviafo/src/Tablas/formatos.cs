@@ -19,7 +19,10 @@ namespace Lantavia.fo.Tablas
         [Property]
         public string PuedeCombinarse { get; set; }
 
-        public static IList<formatos> getFormatosArticulo(int idArticulo) { throw new NotImplementedException(); }
+        public static IList<formatos> getFormatosArticulo(int idArticulo)
+        {
+            return AccesoDatos.Query<formatos>("select * from formatos where idArticulo=@p0 order by idFormato", "", true, idArticulo);
+        }
 
         [Serializable]
         public class formatosPk

@@ -18,6 +18,16 @@ namespace Lantavia.fo.Tablas
         [Property]
         public int? OrdenGrupos { get; set; }
 
-        public static IList<object> getElementosGrupo(int idGrupo) { throw new NotImplementedException(); }
+        /// <summary>
+        /// Lo que cuelga de un grupo: sus artículos (desglose) y después sus subgrupos (idGrupoPadre).
+        /// idGrupoPadre 0 es un grupo de primer nivel, no un hijo del grupo 0.
+        /// </summary>
+        public static IList<object> getElementosGrupo(int idGrupo)
+        {
+            var elementos = new List<object>(articulo_generico.FindByGrupo(idGrupo));
+            if (idGrupo != 0)
+                elementos.AddRange(AccesoDatos.Query<grupos>("select * from grupos where idGrupoPadre=@p0 order by OrdenGrupos, idGrupo", "", true, idGrupo));
+            return elementos;
+        }
     }
 }

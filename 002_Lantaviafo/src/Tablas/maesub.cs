@@ -10,7 +10,7 @@ namespace Lantavia.fo.Tablas
     /// Subfamily rows are keyed by company and code.
     /// </summary>
     [ActiveRecord("maesub")]
-    public class maesub : ActiveRecordBase<articulo_generico>
+    public class maesub : ActiveRecordBase<maesub>
     {
         string _obligatorio_modificador;
         IList<Modificador> _modificadores;
