@@ -3,8 +3,9 @@
 // Lantavia.fo.AccesoDatos; no NHibernate.
 //
 // Start-up: ActiveRecordStarter.Initialize(connectionFactory, types). The factory returns a new,
-// unopened DbConnection; each operation opens its own and closes it. Table = the [ActiveRecord]
-// name, column = property name, both unquoted. Parameters are named @p0, @p1, ...
+// unopened DbConnection for those types; each operation opens its own and closes it.
+// Table = the [ActiveRecord] name, column = property name, both unquoted. Parameters are named
+// @p0, @p1, ...
 // No session state: any instance with its key set (also one filled by other code) can be saved
 // or deleted.
 using System;
@@ -49,39 +50,30 @@ namespace Castle.ActiveRecord
     public static class ActiveRecordStarter
     {
         private static readonly object bloqueo = new object();
-        private static Func<DbConnection> conexion;
         private static Dictionary<Type, Mapping> mapeos = new Dictionary<Type, Mapping>();
 
-        public static bool IsInitialized { get { return conexion != null; } }
+        public static bool IsInitialized { get { return mapeos.Count > 0; } }
 
         /// <summary>
-        /// Registers the [ActiveRecord] types and the connection factory. Calling it again adds the
-        /// types and replaces the factory.
+        /// Registers the [ActiveRecord] types over the connection factory. Calling it again adds
+        /// types, or maps them again with the new factory.
         /// </summary>
         public static void Initialize(Func<DbConnection> connectionFactory, params Type[] types)
         {
             lock (bloqueo)
             {
                 var nuevos = new Dictionary<Type, Mapping>(mapeos);
-                foreach (Type t in types) nuevos[t] = new Mapping(t);
+                foreach (Type t in types) nuevos[t] = new Mapping(t, connectionFactory);
                 mapeos = nuevos;
-                conexion = connectionFactory;
             }
         }
 
         internal static Mapping MappingOf(Type t)
         {
             Mapping m;
-            if (conexion == null || !mapeos.TryGetValue(t, out m))
+            if (!mapeos.TryGetValue(t, out m))
                 throw new InvalidOperationException("An ActiveRecord class (" + t.Name + ") was used but the framework seems not to be properly initialized. Did you forget about ActiveRecordStarter.Initialize() ?");
             return m;
-        }
-
-        internal static DbConnection Open()
-        {
-            DbConnection c = conexion();
-            c.Open();
-            return c;
         }
     }
 
@@ -103,9 +95,11 @@ namespace Castle.ActiveRecord
         public readonly List<Column> Properties = new List<Column>();
         public readonly bool Native;
         public readonly bool Composite;
+        private readonly Func<DbConnection> conexion;
 
-        public Mapping(Type t)
+        public Mapping(Type t, Func<DbConnection> connectionFactory)
         {
+            conexion = connectionFactory;
             var ar = (ActiveRecordAttribute)t.GetCustomAttributes(typeof(ActiveRecordAttribute), false).FirstOrDefault();
             Table = ar != null && ar.Table != null ? ar.Table : t.Name;
             foreach (PropertyInfo p in t.GetProperties(BindingFlags.Public | BindingFlags.Instance))
@@ -140,6 +134,13 @@ namespace Castle.ActiveRecord
                 else if (p.IsDefined(typeof(PropertyAttribute), true))
                     Properties.Add(Simple(p));
             }
+        }
+
+        public DbConnection Open()
+        {
+            DbConnection c = conexion();
+            c.Open();
+            return c;
         }
 
         private static Column Simple(PropertyInfo p)
@@ -204,7 +205,7 @@ namespace Castle.ActiveRecord
         {
             Mapping m = ActiveRecordStarter.MappingOf(typeof(T));
             var result = new List<T>();
-            using (DbConnection c = ActiveRecordStarter.Open())
+            using (DbConnection c = m.Open())
             using (DbCommand cmd = Command(c, "select * from " + m.Table + where + m.OrderBy, values))
             using (DbDataReader r = cmd.ExecuteReader())
                 while (r.Read()) result.Add((T)m.Read(r, typeof(T)));
@@ -247,7 +248,7 @@ namespace Castle.ActiveRecord
             var set = m.Writable.ToList();
             var key = m.Key.Select(k => k.Get(this)).ToList();
             bool generated = m.Native && System.Convert.ToInt64(key[0]) == 0;
-            using (DbConnection c = ActiveRecordStarter.Open())
+            using (DbConnection c = m.Open())
             {
                 if (!generated)
                 {
@@ -271,7 +272,7 @@ namespace Castle.ActiveRecord
         public virtual void Delete()
         {
             Mapping m = ActiveRecordStarter.MappingOf(typeof(T));
-            using (DbConnection c = ActiveRecordStarter.Open())
+            using (DbConnection c = m.Open())
             using (DbCommand cmd = Command(c, "delete from " + m.Table + " where " + m.KeyWhere(0), m.Key.Select(k => k.Get(this))))
                 cmd.ExecuteNonQuery();
         }
