@@ -5,10 +5,10 @@ insert into tb_pv (idPV, Descripcion, sala, tarifa, TarifaFestivos, ImprimirTick
   (1, 'Comedor', 1, 1, 0, 'S', 1),
   (2, 'Barra', 2, 2, 0, 'N', 0);
 
-insert into camareros (idCamarero, Descripcion, Password, idPV, Comandero, Snr, Idioma, comandero_impresora_bluetooth, idCajon) values
-  (1, 'Ana', '1', 1, 'N', null, 1, 'N', 0),
-  (2, 'Luis', '2', 2, 'N', null, 1, 'N', 0),
-  (3, 'Comandero 1', '', 1, 'S', 1001, 1, 'N', 0);
+insert into camareros (idCamarero, Descripcion, Password, idPV, Comandero, Snr, Autorizacion, Idioma, comandero_impresora_bluetooth, idCajon) values
+  (1, 'Ana', '1', 1, 'N', null, 1, 1, 'N', 0),
+  (2, 'Luis', '2', 2, 'N', null, 0, 1, 'N', 0),
+  (3, 'Comandero 1', '', 1, 'S', 1001, 0, 1, 'N', 0);
 
 insert into mesas (idMesa, idSala, Descripcion, idPV, capacidad, capacidad_max, capacidad_min, NoEnviarLineas, TipoMesas) values
   (1, 1, 'Mesa 1', 1, 4, 6, 1, 'N', 0),
@@ -16,6 +16,7 @@ insert into mesas (idMesa, idSala, Descripcion, idPV, capacidad, capacidad_max, 
   (1, 2, 'Barra 1', 2, 1, 2, 1, 'N', 0);
 
 insert into grupos (idGrupo, Descripcion, idCamarero, idGrupoPadre, OrdenGrupos) values
+  (0, 'Varios', 0, 0, 0),
   (1, 'Bebidas', 0, 0, 1),
   (2, 'Comidas', 0, 0, 2),
   (3, 'Postres', 0, 0, 3);
@@ -26,14 +27,14 @@ insert into TipoPlatos (Descripcion, Orden, DescripcionMarcado, DescripcionCocin
   ('Postres', 3, 'Marchar postres', 'POSTRES', 3);
 
 insert into articulo_generico (idArticuloGenerico, Descripcion, TipoCombinado, Tipo_Plato, IVA, Tipo_Articulo, Subfamilia) values
-  (10, 'Caña', 'N', 0, 10, 'A', 1),
-  (11, 'Agua', 'N', 0, 10, 'A', 1),
-  (20, 'Ensalada', 'N', 1, 10, 'A', 2),
-  (21, 'Hamburguesa', 'N', 2, 10, 'A', 2),
-  (30, 'Flan', 'N', 3, 10, 'A', 3);
+  (10, 'Caña', 'N', 0, 10, 'V', 1),
+  (11, 'Agua', 'N', 0, 10, 'V', 1),
+  (20, 'Ensalada', 'N', 1, 10, 'CV', 2),
+  (21, 'Hamburguesa', 'N', 2, 10, 'CV', 2),
+  (30, 'Flan', 'N', 3, 10, 'V', 3);
 
 insert into desglose (idGrupo, idArticulo, orden) values
-  (1, 10, 1), (1, 11, 2), (2, 20, 1), (2, 21, 2), (3, 30, 1);
+  (0, 11, 1), (1, 10, 1), (1, 11, 2), (2, 20, 1), (2, 21, 2), (3, 30, 1);
 
 insert into GrupoTarifas (Grupo, PorDefecto, Descripcion, Escandallo, IVA, tipo_tarifa, aplicar_ofertas) values
   (1, 1, 'General', 0, 10, 'N', 'N'),

@@ -9,6 +9,7 @@ create function isnull(a anycompatible, b anycompatible) returns anycompatible
 create function isnull(a timestamp, b time) returns timestamp
   language sql immutable as $$select coalesce(a, date '1900-01-01' + b)$$;
 create function getdate() returns timestamp language sql stable as 'select localtimestamp';
+create function scope_identity() returns numeric language sql volatile as 'select lastval()::numeric';
 create operator + (leftarg = text, rightarg = text, function = textcat);
 -- left(convert(varchar, ...), 2) * 60: SQL Server converts the text to a number
 create function texto_por_entero(a text, b integer) returns integer
@@ -162,7 +163,7 @@ create table formatos (
 -- Articles
 create table articulo_generico (
   idArticuloGenerico int primary key, Descripcion varchar(100), TipoCombinado varchar(1),
-  Tipo_Plato int, IVA numeric(18,4), idArticuloPadre int, Tipo_Articulo varchar(1),
+  Tipo_Plato int, IVA numeric(18,4), idArticuloPadre int, Tipo_Articulo varchar(2),
   Imagen varchar(255), ObligatorioModificador varchar(1), SolPrecio int, Minimo int,
   Subfamilia int);
 
