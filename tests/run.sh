@@ -5,7 +5,7 @@ set -u
 cd "$(dirname "$0")/.."
 . stubs/servicios.sh || { echo "0 passed, 1 failed"; exit 1; }
 dotnet build BackEnd.slnx -nologo -v q -clp:ErrorsOnly || { echo "0 passed, 1 failed"; exit 1; }
-runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe)
+runner=$(dotnet nuget locals global-packages -l | sed "s/^global-packages: //")xunit.runner.console/2.9.3/tools/net472/xunit.console.exe
 mono "$runner" tests/bin/Debug/Tests.dll -noshadow -parallel none -xml "$RUN/resultado.xml" "$@"
 rc=$?
 pasadas=$(grep -o 'passed="[0-9]*"' "$RUN/resultado.xml" | head -1 | tr -dc 0-9)
