@@ -23,6 +23,21 @@ psql -q -h 127.0.0.1 -p 5433 -U postgres -d postgres -v ON_ERROR_STOP=1 \
   -c "do \$\$ begin if not exists (select from pg_roles where rolname = 'sa') then create role sa superuser login; end if; end \$\$" >/dev/null
 psql -q -h 127.0.0.1 -p 5433 -U postgres -d "$BBDD" -v ON_ERROR_STOP=1 -f "$RAIZ/stubs/SqlServer/schema.sql" >/dev/null
 
+# MariaDB (the central back office, MySQL) on 127.0.0.1:3306: root without password over TCP, and
+# the programs' user (MySQLUser, no password) on a database named after the run (MySQLNombreBBDD)
+BO=$(echo "${BACKEND_BBDD:-backoffice}" | tr 'A-Z' 'a-z')
+sed -i "s#>backoffice</value>#>$BO</value>#" "$MONO_REGISTRY_PATH/LocalMachine/software/lantavia/frontoffice/values.xml"
+if ! mysqladmin --no-defaults -h 127.0.0.1 -P 3306 -u root ping >/dev/null 2>&1; then
+  rm -rf "$RUN/mariadb" && mkdir -p "$RUN/mariadb" && chown mysql "$RUN/mariadb"
+  mysql_install_db --no-defaults --user=mysql --datadir="$RUN/mariadb" --auth-root-authentication-method=normal --skip-test-db >/dev/null
+  (mariadbd --no-defaults --user=mysql --datadir="$RUN/mariadb" --bind-address=127.0.0.1 --port=3306 --socket="$RUN/mariadb.sock" \
+    --pid-file="$RUN/mariadb.pid" --log-error="$RUN/mariadb.log" </dev/null >/dev/null 2>&1 &)
+  for i in $(seq 100); do mysqladmin --no-defaults -h 127.0.0.1 -P 3306 -u root ping >/dev/null 2>&1 && break; sleep 0.1; done
+fi
+mysql --no-defaults -h 127.0.0.1 -P 3306 -u root -e "drop database if exists \`$BO\`; create database \`$BO\` character set utf8mb4;
+  create user if not exists lantavia@'127.0.0.1'; grant all on \`$BO\`.* to lantavia@'127.0.0.1'"
+mysql --no-defaults -h 127.0.0.1 -P 3306 -u root "$BO" < "$RAIZ/stubs/BackOffice/schema.sql"
+
 # HKEY_CURRENT_USER (argument reg_current_user): Mono reads it from $HOME/.mono/registry/CurrentUser,
 # not from MONO_REGISTRY_PATH. Run with HOME=$RUN to read the same values there.
 mkdir -p "$RUN/.mono/registry"

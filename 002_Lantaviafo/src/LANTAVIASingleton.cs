@@ -105,9 +105,22 @@ namespace Lantavia.fo
             return VB6 == null || VB6.SocketsVB6 == null || VB6.SocketsVB6.Count == 0;
         }
 
-        public bool ComCentral(int deviceSerialNumber = 0) { throw new NotImplementedException(); }
+        /// <summary>
+        /// Hay comunicación con el servidor central (el BackOffice) cuando IPSERVIDOR tiene su
+        /// dirección; es la misma para todos los terminales y tipos de comunicación.
+        /// </summary>
+        public bool ComCentral(int deviceSerialNumber = 0)
+        {
+            return Parametros.IPSERVIDOR != "";
+        }
 
-        public string GetCadenaConexionBackOffice() { throw new NotImplementedException(); }
+        /// <summary>
+        /// Cadena de conexión (MySqlConnector) con la base de datos MySQL del BackOffice en IPSERVIDOR.
+        /// </summary>
+        public string GetCadenaConexionBackOffice()
+        {
+            return "Server=" + Parametros.IPSERVIDOR + ";Database=" + Parametros.GetValor("MySQLNombreBBDD") + ";User ID=" + Parametros.GetValor("MySQLUser");
+        }
 
         public string GetParametroServidor(string clave, string porDefecto) { throw new NotImplementedException(); }
 
