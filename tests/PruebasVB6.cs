@@ -24,7 +24,7 @@ namespace Tests
         }
 
         // El sustituto del FrontOffice como proceso hijo, en puertos que no son los del servicio.
-        class FrontOffice : IDisposable
+        internal class FrontOffice : IDisposable
         {
             public readonly List<string> Salida = new List<string>();
             readonly Process _proceso;
@@ -57,7 +57,7 @@ namespace Tests
         }
 
         // Las líneas del log de la librería mientras corre la acción.
-        static List<string> ConLog(Action accion)
+        internal static List<string> ConLog(Action accion)
         {
             var lineas = new List<string>();
             var anterior = LANTAVIASingleton.Instance._log;
