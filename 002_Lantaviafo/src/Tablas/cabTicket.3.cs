@@ -7,6 +7,9 @@ namespace Lantavia.fo.Tablas
     {
         public static void InsertaMovimientoTicket(int comandero, string tipo_movimiento, int idTPV, int idTicket, int idMesa, int idMesaDestino = 0, int idCamarero =0)
         {
+            // Deja constancia de la apertura, el cierre o el cambio de mesa del ticket, con la hora
+            AccesoDatos.ExecuteNonQuery("insert into movimientos_ticket (comandero, tipo_movimiento, idTPV, idTicket, idMesa, idMesaDestino, idCamarero, fecha) " +
+                "values (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7)", "", comandero, tipo_movimiento, idTPV, idTicket, idMesa, idMesaDestino, idCamarero, DateTime.Now);
         }
 
         public static void desbloquearMesas(int deviceSerialNumber)
