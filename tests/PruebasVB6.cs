@@ -57,7 +57,7 @@ namespace Tests
         }
 
         // Las líneas del log de la librería mientras corre la acción.
-        static List<string> ConLog(Action accion)
+        internal static List<string> ConLog(Action accion)
         {
             var lineas = new List<string>();
             var anterior = LANTAVIASingleton.Instance._log;
