@@ -98,6 +98,9 @@ namespace Ejemplo
             Console.WriteLine("Otro ticket en la mesa 902: " + otro);
             Console.WriteLine("CambiarMesa(902): " + ticket.CambiarMesa(902, out mensaje, Comandero) + " '" + mensaje + "'");
             Console.WriteLine("CambiarMesa(903): " + ticket.CambiarMesa(903, out mensaje, Comandero) + " '" + mensaje + "', ahora en la mesa " + ticket.idMesa);
+            if (LANTAVIASingleton.Instance.ComCentral())
+                Console.WriteLine("maemes en la central: " + string.Join(", ", AccesoDatos.QueryDynamicList("select mesa, idTicket from maemes where empresa=@p0 and restaurante=@p1 and sala=901 order by mesa",
+                    AccesoDatos.ConnectionStringBackOffice, LANTAVIASingleton.Instance.Empresa, LANTAVIASingleton.Instance.Restaurante).Select(m => "mesa " + m.mesa + " ticket " + m.idTicket)));
 
             Console.WriteLine("== Cobrar en efectivo con un billete de 50");
             decimal total = ticket.GetImportePendienteCobro();
@@ -130,6 +133,13 @@ namespace Ejemplo
                 AccesoDatos.ExecuteNonQuery("delete from " + tabla + " where exists (select * from cabticket c where c.idTPV=" + tabla + ".idTPV and c.idTicket=" + tabla + ".idTicket and c.idMesa between 901 and 903)");
             AccesoDatos.ExecuteNonQuery("delete from cabticket where idMesa between 901 and 903");
 
+            // Las mesas en la central, si hay comunicación con ella
+            if (LANTAVIASingleton.Instance.ComCentral())
+            {
+                string central = AccesoDatos.ConnectionStringBackOffice;
+                AccesoDatos.ExecuteNonQuery("delete from maemes where empresa=@p0 and restaurante=@p1 and sala=901", central, LANTAVIASingleton.Instance.Empresa, LANTAVIASingleton.Instance.Restaurante);
+                AccesoDatos.ExecuteNonQuery("insert into maemes (empresa, restaurante, sala, mesa) values (@p0, @p1, 901, 901), (@p0, @p1, 901, 902), (@p0, @p1, 901, 903)", central, LANTAVIASingleton.Instance.Empresa, LANTAVIASingleton.Instance.Restaurante);
+            }
             Fila("tb_pv", "idPV=901", "(idPV, Descripcion, sala, tarifa, TarifaFestivos, ImprimirTicket, VaPorMesa) values (901, 'Terraza (ejemplo)', 901, 901, 0, 'S', 1)");
             Fila("mesas", "idSala=901", "(idMesa, idSala, Descripcion, idPV) values (901, 901, 'T1', 901), (902, 901, 'T2', 901), (903, 901, 'T3', 901)");
             Fila("camareros", "idCamarero in (901, 902)", "(idCamarero, Descripcion, idPV, Comandero, Snr) values (901, 'Marta (ejemplo)', 901, 'N', null), (902, 'Comandero (ejemplo)', 901, 'S', 9001)");

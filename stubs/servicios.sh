@@ -30,8 +30,9 @@ sed -i "s#>backoffice</value>#>$BO</value>#" "$MONO_REGISTRY_PATH/LocalMachine/s
 if ! mysqladmin --no-defaults -h 127.0.0.1 -P 3306 -u root ping >/dev/null 2>&1; then
   rm -rf "$RUN/mariadb" && mkdir -p "$RUN/mariadb" && chown mysql "$RUN/mariadb"
   mysql_install_db --no-defaults --user=mysql --datadir="$RUN/mariadb" --auth-root-authentication-method=normal --skip-test-db >/dev/null
+  # 3>&-: the server must not keep the lock of "flock /tmp/puertos.lock" that the caller may hold
   (mariadbd --no-defaults --user=mysql --datadir="$RUN/mariadb" --bind-address=127.0.0.1 --port=3306 --socket="$RUN/mariadb.sock" \
-    --pid-file="$RUN/mariadb.pid" --log-error="$RUN/mariadb.log" </dev/null >/dev/null 2>&1 &)
+    --pid-file="$RUN/mariadb.pid" --log-error="$RUN/mariadb.log" </dev/null >/dev/null 2>&1 3>&- &)
   for i in $(seq 100); do mysqladmin --no-defaults -h 127.0.0.1 -P 3306 -u root ping >/dev/null 2>&1 && break; sleep 0.1; done
 fi
 mysql --no-defaults -h 127.0.0.1 -P 3306 -u root -e "drop database if exists \`$BO\`; create database \`$BO\` character set utf8mb4;
