@@ -16,7 +16,7 @@ PGBIN=$(ls -d /usr/lib/postgresql/*/bin | tail -n 1)
 if ! "$PGBIN/pg_isready" -q -h 127.0.0.1 -p 5433; then
   rm -rf "$RUN/pg" && mkdir -p "$RUN/pg" && chown postgres "$RUN/pg"
   su postgres -s /bin/sh -c "'$PGBIN/initdb' -D '$RUN/pg' -A trust -U postgres" >/dev/null
-  su postgres -s /bin/sh -c "'$PGBIN/pg_ctl' -D '$RUN/pg' -l '$RUN/pg.log' -w -o \"-p 5433 -k '$RUN' -c listen_addresses=127.0.0.1\" start" >/dev/null
+  su postgres -s /bin/sh -c "'$PGBIN/pg_ctl' -D '$RUN/pg' -l '$RUN/pg.log' -w -o \"-p 5433 -k '$RUN' -c listen_addresses=127.0.0.1\" start" >/dev/null 3>&-
 fi
 psql -q -h 127.0.0.1 -p 5433 -U postgres -d postgres -v ON_ERROR_STOP=1 \
   -c "drop database if exists \"$BBDD\" with (force)" -c "create database \"$BBDD\"" \

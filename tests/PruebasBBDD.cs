@@ -150,13 +150,17 @@ namespace Tests
             Assert.Equal(new[] { 2, 3 }, sublinea.GetLinSubTicket_Desglose().Select(d => d.ID.Tipo_Plato).OrderBy(t => t));
         }
 
-        [Fact(Skip = "Necesita ComCentral (BackOffice) y, para ImportarTicket, el sustituto del FrontOffice: otras tareas")]
+        [Fact]
         public void Mobile_TicketsAbiertos_y_Ticket()
         {
             Ticket();
-            Assert.Contains(MobileSingleton.Instance.getTicketsAbiertos(), t => t.cabecera.idTicket == 781 && t.lineas == null);
-            var ticket = MobileSingleton.Instance.getTicket(1, 781);
-            Assert.Equal(new[] { 2, 3 }, ticket.lineas.Single().sublineas.Single().desglose.Select(d => d.Tipo_Plato).OrderBy(t => t));
+            using (new PruebasVB6.FrontOffice(18191))
+            {
+                Assert.True(new VB6().addSocketVB6(new SocketsVB6(18191, "127.0.0.1")));
+                Assert.Contains(MobileSingleton.Instance.getTicketsAbiertos(), t => t.cabecera.idTicket == 781 && t.lineas == null);
+                var ticket = MobileSingleton.Instance.getTicket(1, 781);
+                Assert.Equal(new[] { 2, 3 }, ticket.lineas.Single().sublineas.Single().desglose.Select(d => d.Tipo_Plato).OrderBy(t => t));
+            }
         }
 
         [Fact]
