@@ -109,7 +109,14 @@ namespace Lantavia.fo
 
         public string GetCadenaConexionBackOffice() { throw new NotImplementedException(); }
 
-        public string GetParametroServidor(string clave, string porDefecto) { throw new NotImplementedException(); }
+        /// <summary>
+        /// Parámetro guardado en la base de datos del FrontOffice (tabla parametros_servidor), no en
+        /// el registro; porDefecto si no está o es NULL.
+        /// </summary>
+        public string GetParametroServidor(string clave, string porDefecto)
+        {
+            return AccesoDatos.QueryScalar<string>("select valor from parametros_servidor where clave=@p0", porDefecto, "", clave);
+        }
 
         public string getRutaImgsHTTP() { return "http://" + Parametros.IPAPACHE; }
 

@@ -71,6 +71,11 @@ insert into maefrontoffice_skin_macrogrupos (idEmpresa, idRestaurante, idSkin, i
 
 insert into formaspago (idFormaPago, Descripcion) values (1, 'Efectivo'), (2, 'Tarjeta');
 
+-- the card terminal's merchant code and signing key (TPV-PC Latente)
+insert into parametros_servidor (clave, valor) values
+  ('tpv_pc_comercio', '999008881'),
+  ('tpv_pc_clave_comercio', 'qwertyasdf0123456789');
+
 -- an open ticket on table 1 with two drinks and a burger sent to the kitchen ten minutes ago
 insert into cabticket (idTPV, idTicket, Fecha, Hora, idMesa, idSala, idPV, idEmpresa, idRestaurante, Estado, Cerrado,
     idCamarero, Sesion, IVA, Tarifa, Paxs, idDivisa, idUnTicket, idCamareroBloq) values

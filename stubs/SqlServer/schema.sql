@@ -108,6 +108,10 @@ create table transacciones_tpv_pc (
   veces_comprobado_banco int, importe numeric(18,4),
   primary key (idTPV, idTicket, idTransaccion));
 
+-- Parameters kept on the server, not in the registry (LANTAVIASingleton.GetParametroServidor):
+-- tpv_pc_comercio and tpv_pc_clave_comercio, the card terminal's merchant code and signing key
+create table parametros_servidor (clave varchar(100) primary key, valor varchar(255));
+
 -- Staff, rooms and points of sale
 create table camareros (
   idCamarero int primary key, Descripcion varchar(100), Imagen varchar(255), Password varchar(50),
