@@ -24,7 +24,7 @@ namespace Tests
         }
 
         // El sustituto del FrontOffice como proceso hijo, en puertos que no son los del servicio.
-        class FrontOffice : IDisposable
+        internal class FrontOffice : IDisposable
         {
             public readonly List<string> Salida = new List<string>();
             readonly Process _proceso;

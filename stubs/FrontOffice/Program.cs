@@ -100,8 +100,10 @@ namespace FrontOfficeStandIn
                     break;
                 case "ProcesaRespuestaPagoDatafono":
                     {
-                        // The request comes back with ok set from the card terminal's <resultado>.
+                        // The request comes back with ok set from the card terminal's <resultado>;
+                        // as from VB6, a string is never null: an empty one is "".
                         r = (JObject)p.DeepClone();
+                        foreach (var c in r.Properties().Where(c => c.Value.Type == JTokenType.Null)) c.Value = "";
                         Match m = Regex.Match((string)p["RespuestaXML"] ?? "", "<resultado>(.*?)</resultado>");
                         bool autorizada = m.Groups[1].Value == "Autorizada";
                         if (!autorizada) r["mensajeError"] = "Operación no autorizada" + (m.Success ? ": " + m.Groups[1].Value : "");
