@@ -78,7 +78,7 @@ namespace ClienteTpvpcLatente
 
             DateTime ahora = DateTime.Now;
             string resultado = cancelada ? "Cancelada" : "Autorizada";
-            string codigo = cancelada ? "" : (Math.Abs((factura + importe + ahora.Ticks).GetHashCode()) % 1000000).ToString("000000");
+            string codigo = cancelada ? "" : ((uint)(factura + importe + ahora.Ticks).GetHashCode() % 1000000).ToString("000000");
             string firma;
             using (var sha = SHA1.Create())
                 firma = BitConverter.ToString(sha.ComputeHash(Encoding.UTF8.GetBytes(importe + factura + comercio + terminal + pedido + resultado + clave))).Replace("-", "");
