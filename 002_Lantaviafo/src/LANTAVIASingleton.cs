@@ -122,7 +122,14 @@ namespace Lantavia.fo
             return "Server=" + Parametros.IPSERVIDOR + ";Database=" + Parametros.GetValor("MySQLNombreBBDD") + ";User ID=" + Parametros.GetValor("MySQLUser");
         }
 
-        public string GetParametroServidor(string clave, string porDefecto) { throw new NotImplementedException(); }
+        /// <summary>
+        /// Parámetro guardado en la base de datos del FrontOffice (tabla parametros_servidor), no en
+        /// el registro; porDefecto si no está o es NULL.
+        /// </summary>
+        public string GetParametroServidor(string clave, string porDefecto)
+        {
+            return AccesoDatos.QueryScalar<string>("select valor from parametros_servidor where clave=@p0", porDefecto, "", clave);
+        }
 
         public string getRutaImgsHTTP() { return "http://" + Parametros.IPAPACHE; }
 
