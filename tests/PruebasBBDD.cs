@@ -154,9 +154,8 @@ namespace Tests
         public void Mobile_TicketsAbiertos_y_Ticket()
         {
             Ticket();
-            using (new PruebasVB6.FrontOffice(18191))
+            using (PruebasVB6.FrontOffice.Conectado())
             {
-                Assert.True(new VB6().addSocketVB6(new SocketsVB6(18191, "127.0.0.1")));
                 Assert.Contains(MobileSingleton.Instance.getTicketsAbiertos(), t => t.cabecera.idTicket == 781 && t.lineas == null);
                 var ticket = MobileSingleton.Instance.getTicket(1, 781);
                 Assert.Equal(new[] { 2, 3 }, ticket.lineas.Single().sublineas.Single().desglose.Select(d => d.Tipo_Plato).OrderBy(t => t));

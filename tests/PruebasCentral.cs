@@ -87,9 +87,8 @@ namespace Tests
         public void Marchar_pasa_a_la_caja_lo_elegido_de_la_lista()
         {
             Cocina();
-            using (var fo = new PruebasVB6.FrontOffice(18288))
+            using (var fo = PruebasVB6.FrontOffice.Conectado())
             {
-                Assert.True(new VB6().addSocketVB6(new SocketsVB6(18288, "127.0.0.1")));
                 ArticulosMarchar.MarcharArticulosACocina(_ticket, 803, EnEspanol(ArticulosMarchar.GetArticulosMarchar, _ticket).Where(a => a.idArticulo == 10).ToList());
                 Assert.True(fo.Espera("MarcharArticulosACocina(idTPV:1, idTicket:801, idCamarero:803, articulos_marchar:[{\"Descripcion\":\"2 x Sopa\",\"idArticulo\":10,\"marchar\":1,"));
             }
@@ -149,9 +148,8 @@ namespace Tests
             Local("cabticket", "idTPV = 1 and idTicket = 801", "(idTPV, idTicket, idMesa, idSala, Cerrado, idEmpresa, idRestaurante) values (1, 801, 4, 801, 0, 1, 1)");
             Central("insert into maemes (empresa, restaurante, sala, mesa, idTPV, idTicket) values (1, 1, 801, 4, 1, 801)");
             string mesa = "select concat_ws(':', idTPVlock, idCamareroLock, OrdermanSNRLock) from maemes where sala = 801 and mesa = 4";
-            using (var fo = new PruebasVB6.FrontOffice(18288))
+            using (var fo = PruebasVB6.FrontOffice.Conectado())
             {
-                Assert.True(new VB6().addSocketVB6(new SocketsVB6(18288, "127.0.0.1")));
                 var ticket = cabticket.Find(1, 801, false);
 
                 ticket.BloquearTicket(77);
@@ -179,9 +177,8 @@ namespace Tests
             Local("cabticket", "idTPV = 1 and idTicket in (801, 802)", "(idTPV, idTicket, idMesa, idSala, Cerrado) values (1, 801, 4, 801, 0), (1, 802, 8, 801, 0)");
             Central("insert into maemes (empresa, restaurante, sala, mesa, idTPV, idTicket, idUltTPV) values (1, 1, 801, 4, 1, 801, 1), (1, 1, 801, 7, 2, 9, 2), (1, 1, 801, 8, 1, 802, 1)");
             Central("insert into fo_cabticket (idEmpresa, idRestaurante, idTPV, idTicket, idSala, idMesa, Cerrado) values (1, 1, 1, 801, 801, 4, 0), (1, 1, 2, 9, 801, 7, 0), (1, 1, 1, 802, 801, 8, 1)");
-            using (var fo = new PruebasVB6.FrontOffice(18288))
+            using (var fo = PruebasVB6.FrontOffice.Conectado())
             {
-                Assert.True(new VB6().addSocketVB6(new SocketsVB6(18288, "127.0.0.1")));
                 var log = PruebasVB6.ConLog(() => cabticket.GetTicketAbiertos(0, true, 77));
 
                 Assert.True(fo.Espera("ImportarTicket(idTPV:2, idTicket:9, OrdermanSnr:77)"));

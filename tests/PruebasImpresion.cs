@@ -36,23 +36,15 @@ namespace Tests
             return cabticket.Find(8, 1, false);
         }
 
-        // El FrontOffice como proceso hijo en 18190 y la librería conectada a él.
-        static PruebasVB6.FrontOffice FrontOffice()
-        {
-            var fo = new PruebasVB6.FrontOffice(18190);
-            if (!new VB6().addSocketVB6(new SocketsVB6(18190, "127.0.0.1"))) fo.Dispose();
-            return fo;
-        }
-
         // Lo que hace Cobrar al imprimir por Bluetooth: la respuesta como Hashtable y su Texto.
         [Fact]
         public void ImprimirTicketCobro_llega_al_FrontOffice_y_devuelve_el_texto()
         {
-            using (var fo = FrontOffice())
+            using (var fo = PruebasVB6.FrontOffice.Conectado())
             {
                 var r = (Hashtable)Ticket().ImprimirTicketCobro(7, 2, 1, false, true);
                 Assert.Contains("Ticket 008-00000001", (string)r["Texto"]);
-                Assert.True(fo.Espera("[18190] ImprimirTicketCobro(idTPV:8, idTicket:1, OrdermanSnr:7, idCliente:5, idFormaPago:2, idSubTicket:1, imprimirSiempre:False, DevolverTextoEnLugarImprimir:True)"));
+                Assert.True(fo.Espera("] ImprimirTicketCobro(idTPV:8, idTicket:1, OrdermanSnr:7, idCliente:5, idFormaPago:2, idSubTicket:1, imprimirSiempre:False, DevolverTextoEnLugarImprimir:True)"));
             }
         }
 
@@ -73,10 +65,10 @@ namespace Tests
             p.SetValor("PermitirTicketsA0", "1");
             try
             {
-                using (var fo = FrontOffice())
+                using (var fo = PruebasVB6.FrontOffice.Conectado())
                 {
                     Ticket().ImprimirTicketTotal(7, false, 3);
-                    Assert.True(fo.Espera("[18190] ImprimirTicketTotal(idTPV:8, idTicket:1, idCamarero:3, OrdermanSnr:7)"));
+                    Assert.True(fo.Espera("] ImprimirTicketTotal(idTPV:8, idTicket:1, idCamarero:3, OrdermanSnr:7)"));
                 }
             }
             finally { p.SetValor("PermitirTicketsA0", "0"); }
@@ -90,13 +82,13 @@ namespace Tests
             p.SetValor("OrdermanUsarSiemprePVSecundario", "1");
             try
             {
-                using (var fo = FrontOffice())
+                using (var fo = PruebasVB6.FrontOffice.Conectado())
                 {
                     cabticket ticket = Ticket();
                     ticket.ImprimirCocina("marchar", 3, 7);
                     ticket.ImprimirMensajeACocina(801, "Sin sal", 3, 7);
-                    Assert.True(fo.Espera("[18190] ImprimirCocina(idTPV:8, idTicket:1, idCamarero:3, evento:marchar, OrdermanSnr:7, forzar_usar_pv_secundario:S)"));
-                    Assert.True(fo.Espera("[18190] ImprimirMensajeACocina(idMensaje:801, Mensaje:Sin sal, idTicket:1, idTPV:8, idPV:3, idCamarero:3, OrdermanSnr:7)"));
+                    Assert.True(fo.Espera("] ImprimirCocina(idTPV:8, idTicket:1, idCamarero:3, evento:marchar, OrdermanSnr:7, forzar_usar_pv_secundario:S)"));
+                    Assert.True(fo.Espera("] ImprimirMensajeACocina(idMensaje:801, Mensaje:Sin sal, idTicket:1, idTPV:8, idPV:3, idCamarero:3, OrdermanSnr:7)"));
                 }
             }
             finally { p.SetValor("OrdermanUsarSiemprePVSecundario", "0"); }

@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using FrontOfficeService;
@@ -23,12 +21,7 @@ namespace Tests
         public PruebasTPVPC()
         {
             Program.Fake = false;
-            var libre = new TcpListener(IPAddress.Loopback, 0);
-            libre.Start();
-            int puerto = ((IPEndPoint)libre.LocalEndpoint).Port;
-            libre.Stop();
-            _fo = new PruebasVB6.FrontOffice(puerto);
-            Assert.True(new VB6().addSocketVB6(new SocketsVB6(puerto, "127.0.0.1")));
+            _fo = PruebasVB6.FrontOffice.Conectado();
             Borrar();
             Sql("insert into parametros_servidor (clave, valor) values ('tpv_pc_comercio', '999008881'), ('tpv_pc_clave_comercio', 'clave761')");
             Sql("insert into camareros (idCamarero, Descripcion) values (761, 'Ana T')");

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using Lantavia.fo;
 using Lantavia.fo.Tablas;
 using Xunit;
@@ -21,12 +19,7 @@ namespace Tests
 
         public PruebasTickets()
         {
-            var libre = new TcpListener(IPAddress.Loopback, 0);
-            libre.Start();
-            int puerto = ((IPEndPoint)libre.LocalEndpoint).Port;
-            libre.Stop();
-            _fo = new PruebasVB6.FrontOffice(puerto);
-            Assert.True(new VB6().addSocketVB6(new SocketsVB6(puerto, "127.0.0.1")));
+            _fo = PruebasVB6.FrontOffice.Conectado();
 
             Fila("tb_pv", "idPV=601", "(idPV, sala, tarifa, TarifaFestivos, ImprimirTicket) values (601, 601, 601, 0, 'S')");
             Fila("mesas", "idSala=601", "(idMesa, idSala, idPV) values (601, 601, 601), (602, 601, 601), (603, 601, 601)");

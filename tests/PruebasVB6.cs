@@ -39,6 +39,18 @@ namespace Tests
                 Assert.True(Espera("listening"), "El FrontOffice no arranca en " + puerto);
             }
 
+            // En un puerto libre, y conectado a un VB6 nuevo como lo conecta FrontOfficeSocketStarter.
+            public static FrontOffice Conectado()
+            {
+                var libre = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+                libre.Start();
+                int puerto = ((System.Net.IPEndPoint)libre.LocalEndpoint).Port;
+                libre.Stop();
+                var fo = new FrontOffice(puerto);
+                Assert.True(new VB6().addSocketVB6(new SocketsVB6(puerto, "127.0.0.1")));
+                return fo;
+            }
+
             public bool Espera(string texto)
             {
                 for (int i = 0; i < 100; i++)
