@@ -1,4 +1,5 @@
 using System;
+using System.Data.Common;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
@@ -50,7 +51,17 @@ namespace Tests
 
         static void Sql(string sql) { AccesoDatos.ExecuteNonQuery(sql); }
 
-        static int Estado() { return AccesoDatos.QueryScalar<int>("select Estado from cabticket where idTicket = 761", -1); }
+        // Mono guarda las claves abiertas del registro en una tabla que las compara por nombre: si dos
+        // hilos tienen abierta la misma, al cerrarla uno el otro se queda sin valores. Mientras corre el
+        // cobro, el estado se lee por una conexión abierta antes, sin leer otra vez los parámetros.
+        static int Estado(DbConnection conexion)
+        {
+            using (var comando = conexion.CreateCommand())
+            {
+                comando.CommandText = "select Estado from cabticket where idTicket = 761";
+                return Convert.ToInt32(comando.ExecuteScalar());
+            }
+        }
 
         static string[] Filas(string sql, Func<dynamic, string> fila)
         {
@@ -77,12 +88,14 @@ namespace Tests
         [Fact]
         public void IniciaCobro_bloquea_paga_el_pendiente_con_el_datafono_cobra_y_desbloquea()
         {
+            using var conexion = AccesoDatos.CrearConexion();
+            conexion.Open();
             var tpv = new TPVPCLatente();
             var cobro = Task.Run(() => tpv.IniciaCobro(Cobro(761)));
             // Mientras el cliente pasa la tarjeta el ticket está bloqueado (Estado 4).
             var reloj = Stopwatch.StartNew();
-            while (Estado() != 4 && !cobro.IsCompleted && reloj.ElapsedMilliseconds < 5000) Thread.Sleep(20);
-            Assert.Equal(4, Estado());
+            while (Estado(conexion) != 4 && !cobro.IsCompleted && reloj.ElapsedMilliseconds < 5000) Thread.Sleep(20);
+            Assert.Equal(4, Estado(conexion));
 
             var rs = cobro.Result;
             Assert.True(rs.ok, rs.mensajeError);
