@@ -11,11 +11,27 @@ using Xunit;
 
 namespace Tests
 {
+    // Filas de prueba: cada una se inserta con el delete que la quita, y Dispose los ejecuta al acabar.
+    public class FilasDePrueba : IDisposable
+    {
+        protected readonly List<string> _borrar = new List<string>();
+
+        protected void Fila(string tabla, string donde, string valores)
+        {
+            _borrar.Add("delete from " + tabla + " where " + donde);
+            AccesoDatos.ExecuteNonQuery("insert into " + tabla + " " + valores);
+        }
+
+        public virtual void Dispose()
+        {
+            foreach (string s in _borrar) AccesoDatos.ExecuteNonQuery(s);
+        }
+    }
+
     // Acceso a datos del FrontOffice: el listado de Lantaviafo.exe, los datos de /Mobile, ActiveRecord
     // y las conversiones. Cada prueba inserta sus filas (ids 7xx) y las borra al acabar.
-    public class PruebasBBDD : IDisposable
+    public class PruebasBBDD : FilasDePrueba
     {
-        readonly List<string> _borrar = new List<string>();
 
         public PruebasBBDD()
         {
@@ -23,24 +39,14 @@ namespace Tests
             var singleton = LANTAVIASingleton.Instance;
         }
 
-        public void Dispose()
-        {
-            foreach (string s in _borrar) AccesoDatos.ExecuteNonQuery(s);
-        }
-
-        void Filas(string tabla, string donde, string valores)
-        {
-            _borrar.Add("delete from " + tabla + " where " + donde);
-            AccesoDatos.ExecuteNonQuery("insert into " + tabla + " " + valores);
-        }
 
         // Grupo 701 con el subgrupo 702; artículos 711 y 712 a la venta, 713 no; camareros 721 y 722
         void Carta()
         {
-            Filas("grupos", "idGrupo in (701, 702)", "(idGrupo, Descripcion, idCamarero, idGrupoPadre, OrdenGrupos) values (701, 'Bebidas T', 0, 0, 1), (702, 'Refrescos T', 0, 701, 1)");
-            Filas("articulo_generico", "idArticuloGenerico in (711, 712, 713)", "(idArticuloGenerico, Descripcion, Tipo_Articulo, TipoCombinado, SolPrecio) values (711, 'Cola T', 'V', 'N', 1), (712, 'Agua T', 'V', 'N', null), (713, 'Hielo T', 'C', 'N', null)");
-            Filas("desglose", "idGrupo in (701, 702)", "(idGrupo, idArticulo, orden) values (701, 712, 1), (701, 711, 2), (702, 711, 1)");
-            Filas("camareros", "idCamarero in (721, 722)", "(idCamarero, Descripcion, Autorizacion, Imagen, FotoGrande) values (721, 'Ana T', 1, 'ana.png', ''), (722, 'Luis T', 0, '', 'luis.jpg')");
+            Fila("grupos", "idGrupo in (701, 702)", "(idGrupo, Descripcion, idCamarero, idGrupoPadre, OrdenGrupos) values (701, 'Bebidas T', 0, 0, 1), (702, 'Refrescos T', 0, 701, 1)");
+            Fila("articulo_generico", "idArticuloGenerico in (711, 712, 713)", "(idArticuloGenerico, Descripcion, Tipo_Articulo, TipoCombinado, SolPrecio) values (711, 'Cola T', 'V', 'N', 1), (712, 'Agua T', 'V', 'N', null), (713, 'Hielo T', 'C', 'N', null)");
+            Fila("desglose", "idGrupo in (701, 702)", "(idGrupo, idArticulo, orden) values (701, 712, 1), (701, 711, 2), (702, 711, 1)");
+            Fila("camareros", "idCamarero in (721, 722)", "(idCamarero, Descripcion, Autorizacion, Imagen, FotoGrande) values (721, 'Ana T', 1, 'ana.png', ''), (722, 'Luis T', 0, '', 'luis.jpg')");
         }
 
         [Fact]
@@ -67,8 +73,8 @@ namespace Tests
         [Fact]
         public void Mobile_Mesas_de_puntos_de_venta_que_existen()
         {
-            Filas("tb_pv", "idPV = 731", "(idPV, Descripcion, sala, TarifaFestivos) values (731, 'Terraza T', 731, 3)");
-            Filas("mesas", "idSala = 731", "(idMesa, idSala, Descripcion, idPV) values (2, 731, 'T2', 731), (1, 731, 'T1', 731), (3, 731, 'Sin PV', 799)");
+            Fila("tb_pv", "idPV = 731", "(idPV, Descripcion, sala, TarifaFestivos) values (731, 'Terraza T', 731, 3)");
+            Fila("mesas", "idSala = 731", "(idMesa, idSala, Descripcion, idPV) values (2, 731, 'T2', 731), (1, 731, 'T1', 731), (3, 731, 'Sin PV', 799)");
             // mesas.FindAll guarda la lista para todo el proceso: esta es la única prueba que la lee
             var mesas = MobileSingleton.Instance.getMesas().Where(m => m.idSala == 731);
             Assert.Equal(new[] { "1 T1 731", "2 T2 731" }, mesas.Select(m => m.idMesa + " " + m.Descripcion + " " + m.idPV));
@@ -78,9 +84,9 @@ namespace Tests
         public void Mobile_Macrogrupos_con_sus_grupos_de_primer_nivel()
         {
             Carta();
-            Filas("fo_macrogrupos", "idMacrogrupo = 751", "(idEmpresa, idRestaurante, idMacrogrupo, idCamarero, idSala, Descripcion, Orden) values (1, 1, 751, 0, 0, 'Bar T', 4)");
-            Filas("maefrontoffice_skin_macrogrupos", "idMacrogrupo = 751", "(idEmpresa, idRestaurante, idSkin, idMacrogrupo) values (1, 1, 0, 751)");
-            Filas("fo_macrogrupos_grupos", "idMacrogrupo = 751", "(idEmpresa, idRestaurante, idMacrogrupo, idGrupo, Orden) values (1, 1, 751, 701, 1), (1, 1, 751, 702, 2)");
+            Fila("fo_macrogrupos", "idMacrogrupo = 751", "(idEmpresa, idRestaurante, idMacrogrupo, idCamarero, idSala, Descripcion, Orden) values (1, 1, 751, 0, 0, 'Bar T', 4)");
+            Fila("maefrontoffice_skin_macrogrupos", "idMacrogrupo = 751", "(idEmpresa, idRestaurante, idSkin, idMacrogrupo) values (1, 1, 0, 751)");
+            Fila("fo_macrogrupos_grupos", "idMacrogrupo = 751", "(idEmpresa, idRestaurante, idMacrogrupo, idGrupo, Orden) values (1, 1, 751, 701, 1), (1, 1, 751, 702, 2)");
             var macro = MobileSingleton.Instance.getMacrogrupos().Single(m => m.idMacrogrupo == 751);
             Assert.Equal("Bar T", macro.Descripcion);
             Assert.Equal(4, macro.Orden);
@@ -99,8 +105,8 @@ namespace Tests
         public void Mobile_Formatos_con_sus_tarifas()
         {
             Carta();
-            Filas("formatos", "idFormato in (761, 762)", "(idFormato, idArticulo, Descripcion, PuedeCombinarse) values (761, 711, 'Lata T', 'S'), (761, 712, 'Lata T', 'N'), (762, 711, 'Botella T', 'N')");
-            Filas("form_tar", "formato = 761", "(grupo_tarifas, formato, tarifa) values (772, 761, 6), (771, 761, 5)");
+            Fila("formatos", "idFormato in (761, 762)", "(idFormato, idArticulo, Descripcion, PuedeCombinarse) values (761, 711, 'Lata T', 'S'), (761, 712, 'Lata T', 'N'), (762, 711, 'Botella T', 'N')");
+            Fila("form_tar", "formato = 761", "(grupo_tarifas, formato, tarifa) values (772, 761, 6), (771, 761, 5)");
             var lata = MobileSingleton.Instance.getFormatos().Single(f => f.idFormato == 761);
             Assert.Equal("Lata T", lata.Descripcion);
             Assert.Equal(new[] { "771:5", "772:6" }, lata.tarifas.Select(t => t.idGrupoTarifas + ":" + t.idTarifa).OrderBy(t => t));
@@ -110,8 +116,8 @@ namespace Tests
         public void Mobile_Articulos_a_la_venta_por_paginas()
         {
             Carta();
-            Filas("formatos", "idFormato in (761, 762)", "(idFormato, idArticulo, Descripcion, PuedeCombinarse) values (761, 711, 'Lata T', 'S'), (762, 711, 'Botella T', 'N')");
-            Filas("tarifas", "idArticulo = 711", "(idArticulo, tarifa, Precio) values (711, 1, 2.20), (711, 2, 2.50)");
+            Fila("formatos", "idFormato in (761, 762)", "(idFormato, idArticulo, Descripcion, PuedeCombinarse) values (761, 711, 'Lata T', 'S'), (762, 711, 'Botella T', 'N')");
+            Fila("tarifas", "idArticulo = 711", "(idArticulo, tarifa, Precio) values (711, 1, 2.20), (711, 2, 2.50)");
             var todos = MobileSingleton.Instance.getArticulos(500, 0);
             Assert.Equal(todos.products.Count, todos.count);
             Assert.DoesNotContain(todos.products, a => a.idArticuloGenerico == 713);
@@ -129,12 +135,12 @@ namespace Tests
         // Ticket 1-781 abierto en la mesa 741-731: una línea viva con una sublínea y su desglose, y una borrada
         void Ticket()
         {
-            Filas("tb_pv", "idPV = 731", "(idPV, Descripcion) values (731, 'Terraza T')");
-            Filas("mesas", "idSala = 731", "(idMesa, idSala, Descripcion, idPV) values (741, 731, 'T41', 731)");
-            Filas("cabticket", "idTicket = 781", "(idTPV, idTicket, idMesa, idSala, idPV, Cerrado, Tarifa, idCamarero, Dto) values (1, 781, 741, 731, 731, 0, 2, 721, 5)");
-            Filas("linticket", "idTicket = 781", "(idTPV, idTicket, idLinea, idArticulo, Descripcion, Cantidad, Precio, Borrado, pagado) values (1, 781, 1, 711, 'Cola T', 2, 2.20, 0, 0), (1, 781, 2, 712, 'Agua T', 1, 1.5, 1, 0)");
-            Filas("linsubticket", "idTicket = 781", "(idTicket, idTPV, idLinea, idArticuloGenerico, ArtRefMenu, AumentoPrecio, Cantidad) values (781, 1, 1, 712, 0, 0.30, 2)");
-            Filas("linsubticket_Desglose", "idTicket = 781", "(idTicket, idTPV, idLinea, idArticuloGenerico, ArtRefMenu, Tipo_Plato, idGrupo, Orden, Cantidad) values (781, 1, 1, 712, 0, 2, 701, 0, 2), (781, 1, 1, 712, 0, 3, 701, 1, 2)");
+            Fila("tb_pv", "idPV = 731", "(idPV, Descripcion) values (731, 'Terraza T')");
+            Fila("mesas", "idSala = 731", "(idMesa, idSala, Descripcion, idPV) values (741, 731, 'T41', 731)");
+            Fila("cabticket", "idTicket = 781", "(idTPV, idTicket, idMesa, idSala, idPV, Cerrado, Tarifa, idCamarero, Dto) values (1, 781, 741, 731, 731, 0, 2, 721, 5)");
+            Fila("linticket", "idTicket = 781", "(idTPV, idTicket, idLinea, idArticulo, Descripcion, Cantidad, Precio, Borrado, pagado) values (1, 781, 1, 711, 'Cola T', 2, 2.20, 0, 0), (1, 781, 2, 712, 'Agua T', 1, 1.5, 1, 0)");
+            Fila("linsubticket", "idTicket = 781", "(idTicket, idTPV, idLinea, idArticuloGenerico, ArtRefMenu, AumentoPrecio, Cantidad) values (781, 1, 1, 712, 0, 0.30, 2)");
+            Fila("linsubticket_Desglose", "idTicket = 781", "(idTicket, idTPV, idLinea, idArticuloGenerico, ArtRefMenu, Tipo_Plato, idGrupo, Orden, Cantidad) values (781, 1, 1, 712, 0, 2, 701, 0, 2), (781, 1, 1, 712, 0, 3, 701, 1, 2)");
         }
 
         [Fact]
@@ -193,7 +199,7 @@ namespace Tests
         [Fact]
         public void QueryDynamic_ok_y_columnas_sin_distinguir_mayusculas()
         {
-            Filas("tb_pv", "idPV = 731", "(idPV, Descripcion, TarifaFestivos) values (731, 'Terraza T', 3)");
+            Fila("tb_pv", "idPV = 731", "(idPV, Descripcion, TarifaFestivos) values (731, 'Terraza T', 3)");
             dynamic pv = AccesoDatos.QueryDynamic("select tarifa, TarifaFestivos from tb_pv where idPV = @p0", "", 731);
             Assert.True(pv.ok);
             Assert.Equal(3, (int)pv.TarifaFestivos);
@@ -216,7 +222,7 @@ namespace Tests
         [Fact]
         public void Fechas_y_numeros_para_SQL()
         {
-            Filas("Calendario", "Fecha = '2026-12-24'", "(Fecha, Festivo) values ('2026-12-24', 'S')");
+            Fila("Calendario", "Fecha = '2026-12-24'", "(Fecha, Festivo) values ('2026-12-24', 'S')");
             var nochebuena = new DateTime(2026, 12, 24);
             Assert.Equal("S", AccesoDatos.QueryScalar<string>("select Festivo from Calendario where Fecha=" + AccesoDatos.ToStringDateSQLFormat(nochebuena, true, "-")));
             Assert.Equal("S", AccesoDatos.QueryScalar<string>("select Festivo from Calendario where Fecha=" + AccesoDatos.ToStringDateSQLFormat(nochebuena)));

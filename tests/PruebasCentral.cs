@@ -12,9 +12,8 @@ namespace Tests
     // El servidor central (BackOffice, MariaDB): listas de cocina, bloqueo de mesas, tickets abiertos
     // de otros terminales y camarero logueado. Empresa, restaurante y TPV son 1 (FrontOffice.reg);
     // las filas locales usan los ids 8xx y se borran al acabar, las del central se borran todas.
-    public class PruebasCentral : IDisposable
+    public class PruebasCentral : FilasDePrueba
     {
-        readonly List<string> _borrar = new List<string>();
         readonly cabticket _ticket = new cabticket { ID = new cabticket.cabticketPk { idTPV = 1, idTicket = 801 } };
 
         public PruebasCentral()
@@ -22,17 +21,11 @@ namespace Tests
             var singleton = LANTAVIASingleton.Instance;
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
-            foreach (string s in _borrar) AccesoDatos.ExecuteNonQuery(s);
+            base.Dispose();
             foreach (string t in new[] { "fo_imppantalla", "fo_cabticket", "maemes", "maecam", "maetpt", "destpt" })
                 Central("delete from " + t);
-        }
-
-        void Local(string tabla, string donde, string valores)
-        {
-            _borrar.Add("delete from " + tabla + " where " + donde);
-            AccesoDatos.ExecuteNonQuery("insert into " + tabla + " " + valores);
         }
 
         static void Central(string sql) { AccesoDatos.ExecuteNonQuery(sql, AccesoDatos.ConnectionStringBackOffice); }
@@ -128,7 +121,7 @@ namespace Tests
             Cocina();
             Central("insert into fo_imppantalla (idEmpresa, idRestaurante, idTPV, idTicket, idLinea, idImpresora, idArticulo, Descripcion, idTipoPlato, Cantidad, Marcado) values " +
                     "(1, 1, 1, 801, 7, 1, 14, 'Vino', 3, 1, 1), (1, 1, 1, 801, 8, 1, 14, 'Vino', 2, 1, 0)");
-            Local("fo_imppantalla", "idTicket = 801", "(idTPV, idTicket, idArticulo, Marcado, Servido) values (1, 801, 14, 1, 0), (1, 801, 14, 0, 0)");
+            Fila("fo_imppantalla", "idTicket = 801", "(idTPV, idTicket, idArticulo, Marcado, Servido) values (1, 801, 14, 1, 0), (1, 801, 14, 0, 0)");
 
             ArticulosMarchar.ServirArticulosCocina(_ticket, 804, EnEspanol(ArticulosMarchar.GetArticulosServir, _ticket).Where(a => a.idArticulo == 14 && a.idTipoPlato == 2).ToList());
 
@@ -144,8 +137,8 @@ namespace Tests
         [Fact]
         public void Bloquear_y_desbloquear_la_mesa_en_maemes()
         {
-            Local("camareros", "idCamarero = 803", "(idCamarero, Descripcion, Comandero, Snr) values (803, 'Ana', 'S', 77)");
-            Local("cabticket", "idTPV = 1 and idTicket = 801", "(idTPV, idTicket, idMesa, idSala, Cerrado, idEmpresa, idRestaurante) values (1, 801, 4, 801, 0, 1, 1)");
+            Fila("camareros", "idCamarero = 803", "(idCamarero, Descripcion, Comandero, Snr) values (803, 'Ana', 'S', 77)");
+            Fila("cabticket", "idTPV = 1 and idTicket = 801", "(idTPV, idTicket, idMesa, idSala, Cerrado, idEmpresa, idRestaurante) values (1, 801, 4, 801, 0, 1, 1)");
             Central("insert into maemes (empresa, restaurante, sala, mesa, idTPV, idTicket) values (1, 1, 801, 4, 1, 801)");
             string mesa = "select concat_ws(':', idTPVlock, idCamareroLock, OrdermanSNRLock) from maemes where sala = 801 and mesa = 4";
             using (var fo = PruebasVB6.FrontOffice.Conectado())
@@ -173,8 +166,8 @@ namespace Tests
         [Fact]
         public void Tickets_abiertos_importa_los_de_otros_terminales_y_cierra_los_cerrados_en_el_central()
         {
-            Local("mesas", "idSala = 801", "(idMesa, idSala, Descripcion) values (4, 801, 'M4'), (7, 801, 'M7'), (8, 801, 'M8')");
-            Local("cabticket", "idTPV = 1 and idTicket in (801, 802)", "(idTPV, idTicket, idMesa, idSala, Cerrado) values (1, 801, 4, 801, 0), (1, 802, 8, 801, 0)");
+            Fila("mesas", "idSala = 801", "(idMesa, idSala, Descripcion) values (4, 801, 'M4'), (7, 801, 'M7'), (8, 801, 'M8')");
+            Fila("cabticket", "idTPV = 1 and idTicket in (801, 802)", "(idTPV, idTicket, idMesa, idSala, Cerrado) values (1, 801, 4, 801, 0), (1, 802, 8, 801, 0)");
             Central("insert into maemes (empresa, restaurante, sala, mesa, idTPV, idTicket, idUltTPV) values (1, 1, 801, 4, 1, 801, 1), (1, 1, 801, 7, 2, 9, 2), (1, 1, 801, 8, 1, 802, 1)");
             Central("insert into fo_cabticket (idEmpresa, idRestaurante, idTPV, idTicket, idSala, idMesa, Cerrado) values (1, 1, 1, 801, 801, 4, 0), (1, 1, 2, 9, 801, 7, 0), (1, 1, 1, 802, 801, 8, 1)");
             using (var fo = PruebasVB6.FrontOffice.Conectado())

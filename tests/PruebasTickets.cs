@@ -11,10 +11,9 @@ namespace Tests
     // cobro en efectivo, con el FrontOffice sustituto en un puerto libre. Cada prueba mete sus filas
     // (ids 6xx: punto de venta 601, mesas 601 a 603, comandero 6001) y al acabar las borra junto con
     // los tickets de esas mesas.
-    public class PruebasTickets : IDisposable
+    public class PruebasTickets : FilasDePrueba
     {
         const int Camarero = 601, Comandero = 6001;
-        readonly List<string> _borrar = new List<string>();
         readonly PruebasVB6.FrontOffice _fo;
 
         public PruebasTickets()
@@ -35,22 +34,16 @@ namespace Tests
             Fila("Modificador", "idArticulo=601", "(idModificador, idArticulo, idGrupo, Descripcion) values (601, 601, 3, 'Sin espuma'), (602, 601, 3, 'Muy fría')");
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             try
             {
                 foreach (string t in new[] { "linModif", "linsubticket_Desglose", "linsubticket", "linticket", "LinCobros", "cobros", "cabCobros", "PteEnviar", "movimientos_ticket" })
                     AccesoDatos.ExecuteNonQuery("delete from " + t + " where exists (select * from cabticket c where c.idTPV=" + t + ".idTPV and c.idTicket=" + t + ".idTicket and c.idMesa between 601 and 603)");
                 AccesoDatos.ExecuteNonQuery("delete from cabticket where idMesa between 601 and 603");
-                foreach (string s in _borrar) AccesoDatos.ExecuteNonQuery(s);
+                base.Dispose();
             }
             finally { _fo.Dispose(); }
-        }
-
-        void Fila(string tabla, string donde, string valores)
-        {
-            _borrar.Add("delete from " + tabla + " where " + donde);
-            AccesoDatos.ExecuteNonQuery("insert into " + tabla + " " + valores);
         }
 
         static cabticket Abrir(int mesa)
