@@ -32,7 +32,7 @@ namespace Tests
         static string LeerCentral(string sql) { return AccesoDatos.QueryScalar<string>(sql, null, AccesoDatos.ConnectionStringBackOffice); }
 
         // Un parámetro con otro valor mientras corre la acción
-        static void ConParametro(string nombre, string valor, Action accion)
+        internal static void ConParametro(string nombre, string valor, Action accion)
         {
             var p = LANTAVIASingleton.Instance.Parametros;
             string anterior = p.GetValor(nombre);

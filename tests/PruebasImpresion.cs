@@ -61,26 +61,21 @@ namespace Tests
         [Fact]
         public void Con_PermitirTicketsA0_el_ticket_vacio_se_imprime()
         {
-            var p = LANTAVIASingleton.Instance.Parametros;
-            p.SetValor("PermitirTicketsA0", "1");
-            try
+            PruebasCentral.ConParametro("PermitirTicketsA0", "1", () =>
             {
                 using (var fo = PruebasVB6.FrontOffice.Conectado())
                 {
                     Ticket().ImprimirTicketTotal(7, false, 3);
                     Assert.True(fo.Espera("] ImprimirTicketTotal(idTPV:8, idTicket:1, idCamarero:3, OrdermanSnr:7)"));
                 }
-            }
-            finally { p.SetValor("PermitirTicketsA0", "0"); }
+            });
         }
 
         // Con OrdermanUsarSiemprePVSecundario la comanda va al punto de venta secundario; el mensaje lleva el del ticket.
         [Fact]
         public void Cocina_comanda_al_pv_secundario_y_mensaje_con_el_pv_del_ticket()
         {
-            var p = LANTAVIASingleton.Instance.Parametros;
-            p.SetValor("OrdermanUsarSiemprePVSecundario", "1");
-            try
+            PruebasCentral.ConParametro("OrdermanUsarSiemprePVSecundario", "1", () =>
             {
                 using (var fo = PruebasVB6.FrontOffice.Conectado())
                 {
@@ -90,8 +85,7 @@ namespace Tests
                     Assert.True(fo.Espera("] ImprimirCocina(idTPV:8, idTicket:1, idCamarero:3, evento:marchar, OrdermanSnr:7, forzar_usar_pv_secundario:S)"));
                     Assert.True(fo.Espera("] ImprimirMensajeACocina(idMensaje:801, Mensaje:Sin sal, idTicket:1, idTPV:8, idPV:3, idCamarero:3, OrdermanSnr:7)"));
                 }
-            }
-            finally { p.SetValor("OrdermanUsarSiemprePVSecundario", "0"); }
+            });
         }
 
         // Grupo 81 marchado hace 85 minutos, 82 marchado sin hora, 83 pedido sin marchar (por
