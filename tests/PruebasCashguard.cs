@@ -1,6 +1,9 @@
 using System;
 using System.Diagnostics;
+using System.IO;
+using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using FrontOfficeService;
 using FrontOfficeService.Services.Cashguard;
 using Lantavia.fo;
@@ -88,8 +91,26 @@ namespace Tests
                 var resultado = cajon.inicializaCashguard("TPV1", "Ana");
                 Assert.False(resultado.ok);
                 Assert.Equal("El número de puerto serie indicado no es correcto (0)", resultado.mensajeError);
+                // La siguiente llamada vuelve a iniciar la conexión, y da el mismo error
+                Assert.Equal("El número de puerto serie indicado no es correcto (0)", cajon.inicializaCashguard("TPV1", "Ana").mensajeError);
             }
             finally { parametros.SetValor("PuertoCajonInteligente", puerto); }
+        }
+
+        // El log del cajón (RalteVia.log) guarda cada línea, también tras parar el servicio y con
+        // llamadas a la vez
+        [Fact]
+        public void El_log_del_cajon_guarda_todas_las_lineas()
+        {
+            string log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RalteVia.log"), linea = "RegisterEventListenersCG -> 0";
+            cajon.inicializaCashguard("TPV1", "Ana");
+            cajon.stopCashguard();
+            int antes = File.ReadAllLines(log).Count(l => l.Contains(linea));
+            var cg = new RalteVia.CashGuardIntegration();
+            cg.SetVerboseLogging(true);
+            Parallel.For(0, 4, i => { short r; string e; for (int n = 0; n < 2000; n++) cg.RegisterEventListenersCG(null, null, null, null, out r, out e); });
+            cg.StopLogging();
+            Assert.Equal(antes + 8000, File.ReadAllLines(log).Count(l => l.Contains(linea)));
         }
 
         [Fact]

@@ -120,6 +120,19 @@ namespace Tests
             ComprobarCobrado();
         }
 
+        // Cobrada la tarjeta, una forma de pago sin fila se anota igualmente y el ticket se cierra
+        [Fact]
+        public void Con_forma_de_pago_desconocida_el_ticket_cobrado_se_cierra()
+        {
+            Program.Fake = true;
+            var cobro = Cobro(761);
+            cobro.idFormaCobro = 762;
+            var rs = new TPVPCLatente().IniciaCobro(cobro);
+            Assert.True(rs.ok, rs.mensajeError);
+            Assert.Equal(new[] { "1 0" }, Filas("select * from cabticket where idTicket = 761", t => t.Cerrado + " " + t.Estado));
+            Assert.Equal(new[] { "762 11.00" }, Filas("select * from cobros where idTicket = 761", c => c.idFormaPago + " " + c.Cobro.ToString("0.00")));
+        }
+
         // Sin código de comercio el datáfono no se inicia: error -3, el ticket ni se cobra ni queda bloqueado.
         [Fact]
         public void Sin_codigo_de_comercio_da_el_error_menos_3()

@@ -153,7 +153,13 @@ namespace FrontOfficeService
         public void IniciaServicioAsync()
         {
             Action action = IniciaServicio;
-            action.BeginInvoke(x => establecerBotonesActivos(), null);
+            action.BeginInvoke(x =>
+            {
+                // Un fallo al iniciar queda en el log y deja el botón de iniciar disponible
+                try { action.EndInvoke(x); }
+                catch (Exception ex) { Bloqueado = false; Log(ex.ToString()); }
+                establecerBotonesActivos();
+            }, null);
         }
 
         public void PararServicio()

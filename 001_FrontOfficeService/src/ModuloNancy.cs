@@ -59,7 +59,7 @@ namespace FrontOfficeService
                     Application.ExitThread();
                     Application.Exit();
 
-                }, null, 500, 500);
+                }, null, 500, System.Threading.Timeout.Infinite);
                 
 
                 return HttpStatusCode.OK;

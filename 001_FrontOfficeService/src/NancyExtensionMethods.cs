@@ -12,9 +12,16 @@ namespace FrontOfficeService
 		public static void CallWithTimeout(this Action action, int timeoutMilliseconds)
 		{
 			Thread threadToKill = null;
+			bool agotado = false;
+			object bloqueo = new object();
 			var wrappedAction = new Action(() =>
 				{
-					threadToKill = Thread.CurrentThread;
+					// Si el tiempo se agotó antes de empezar, la acción ya no se ejecuta
+					lock (bloqueo)
+					{
+						if (agotado) return;
+						threadToKill = Thread.CurrentThread;
+					}
 					action();
 				});
 
@@ -25,7 +32,11 @@ namespace FrontOfficeService
 			}
 			else
 			{
-				threadToKill.Abort();
+				lock (bloqueo)
+				{
+					agotado = true;
+					if (threadToKill != null) threadToKill.Abort();
+				}
 				throw new TimeoutException();
 			}
 		}

@@ -7,7 +7,7 @@ namespace RalteVia
 {
     internal class LogWriter
     {
-        private static bool _shutdown;
+        private bool _shutdown;
         private static string _logfileName = "RalteVia.log";
         private readonly Thread _workerThread;
         private static StreamWriter _streamWriter;
@@ -46,6 +46,7 @@ namespace RalteVia
             if (_streamWriter != null)
             {
                 _streamWriter.Close();
+                _streamWriter = null;
             }
         }
 
@@ -67,10 +68,10 @@ namespace RalteVia
         private static void AddLogMessage(string message)
         {
             String sendMessage = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " : " + message;
-            Messages.Add(sendMessage);
+            lock (Messages.SyncRoot) Messages.Add(sendMessage);
         }
 
-        private static void TreadStarter()
+        private void TreadStarter()
         {
             while (true)
             {
@@ -90,10 +91,14 @@ namespace RalteVia
 
         private static void WriteMessage()
         {
-            var message = (String) Messages[0];
+            String message;
             // The message is taken out before writing, so a failed write drops it and is not
             // retried.
-            Messages.RemoveAt(0);
+            lock (Messages.SyncRoot)
+            {
+                message = (String) Messages[0];
+                Messages.RemoveAt(0);
+            }
             try
             {
                 if (String.IsNullOrEmpty(message))

@@ -254,6 +254,8 @@ namespace FrontOfficeService.Services.Cashguard
             catch (Exception ex0)
             {
                 LANTAVIASingleton.Instance.Log("Error al inicializar la conexión con Cashguard: " + ex0.Message);
+                // Se descarta la integración a medio iniciar: la siguiente llamada la registra e inicia de nuevo
+                stopCashguard();
                 return new Resultado
                 {
                     mensajeError = ex0.Message,
@@ -366,7 +368,8 @@ namespace FrontOfficeService.Services.Cashguard
         {
             if (!isLoggedIn)
             {
-                inicializaCashguard(parametros.nombreTPV, parametros.nombreCamarero);
+                Resultado inicio = inicializaCashguard(parametros.nombreTPV, parametros.nombreCamarero);
+                if (!inicio.ok) throw new Exception(inicio.mensajeError);
             }
             return _status;
         }
@@ -382,7 +385,8 @@ namespace FrontOfficeService.Services.Cashguard
             {
                 if (!isLoggedIn)
                 {
-                    inicializaCashguard(parametros.nombreTPV, parametros.nombreCamarero);
+                    Resultado inicio = inicializaCashguard(parametros.nombreTPV, parametros.nombreCamarero);
+                    if (!inicio.ok) throw new Exception(inicio.mensajeError);
                 }
                 claim(parametros.idTPV);
                 importeIntroducido = _status.importe;

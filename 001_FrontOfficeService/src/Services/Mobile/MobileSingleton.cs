@@ -41,7 +41,6 @@ namespace FrontOfficeService.Services.Mobile
                     aux.Imagen = LANTAVIASingleton.Instance.getRutaImgsHTTP() + "/empleados/" + camarero.FotoGrande;
                 else if (camarero.Imagen != "")
                     aux.Imagen = LANTAVIASingleton.Instance.getRutaImgsHTTP() + "/camareros/" + camarero.Imagen;
-                aux.Password = camarero.Password;
                 aux.Autorizacion = camarero.Autorizacion.Value;
 
                 resultado.Add(aux);
@@ -332,7 +331,6 @@ namespace FrontOfficeService.Services.Mobile
             public int idCamarero { get; set; }
             public string Descripcion { get; set; }
             public string Imagen { get; set; }
-            public string Password { get; set; }
             public int Autorizacion { get; set; }
         }
 

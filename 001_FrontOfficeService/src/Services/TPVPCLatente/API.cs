@@ -8,13 +8,17 @@ namespace FrontOfficeService.Services.TPVPCLatente
     public class API : NancyModule
     {
         static TPVPCLatente _tpvPcLatente;
+        static readonly object _bloqueo = new object();
         public static TPVPCLatente TpvPcLatente
         {
             get
             {
-                if (_tpvPcLatente == null)
+                lock (_bloqueo)
                 {
-                    _tpvPcLatente = new TPVPCLatente();
+                    if (_tpvPcLatente == null)
+                    {
+                        _tpvPcLatente = new TPVPCLatente();
+                    }
                 }
                 return _tpvPcLatente;
             }

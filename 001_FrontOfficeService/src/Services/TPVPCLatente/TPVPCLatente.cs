@@ -236,6 +236,7 @@ namespace FrontOfficeService.Services.TPVPCLatente
             {
                 LANTAVIASingleton.Instance.Log("pararTPVPC Fake");
                 Ocupado = false;
+                return;
             }
             
             
@@ -412,7 +413,6 @@ namespace FrontOfficeService.Services.TPVPCLatente
 
             try
             {
-                rs.ok = true;
 				NancyExtensionMethods.CallWithTimeout(()=>ClienteTpvpcLatente.ClsTpvpcLatente.fnDllCancelaOperPinPad(), 1000);
             }
             catch (Exception)
@@ -439,7 +439,6 @@ namespace FrontOfficeService.Services.TPVPCLatente
                     Tablas.cabticket ticket = Tablas.cabticket.Find(_parametros.idTPV, _parametros.idTicket);
                     if (ticket == null)
                     {
-                        Ocupado = false;
                         throw new Exception("Ticket no encontrado");
                     }
 
@@ -457,6 +456,8 @@ namespace FrontOfficeService.Services.TPVPCLatente
                         if (camarero == null) camarero = Tablas.camareros.GetCamareros().FirstOrDefault();
 
                         Tablas.formaspago fpago = Tablas.formaspago.GetFormasPago(_parametros.idFormaCobro).FirstOrDefault();
+                        // La tarjeta ya está cobrada: sin fila de esa forma de pago el cobro se anota igualmente con su código
+                        if (fpago == null) fpago = new formaspago { idFormaPago = _parametros.idFormaCobro };
 
                         try
                         {
@@ -485,7 +486,7 @@ namespace FrontOfficeService.Services.TPVPCLatente
             }
             catch (TimeoutException ex)
             {
-                Ocupado = false;
+                pararTPVPC();
                 rs.ok= false;
                 rs.mensajeError = ex.Message;
                 rs.intError = -2;
@@ -493,6 +494,7 @@ namespace FrontOfficeService.Services.TPVPCLatente
             }
             catch (Exception ex)
             {
+                pararTPVPC();
                 rs.ok = false;
                 rs.mensajeError = ex.Message;
                 if (rs.intError == 0) rs.intError = -2;
