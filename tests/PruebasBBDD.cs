@@ -46,7 +46,7 @@ namespace Tests
             Fila("grupos", "idGrupo in (701, 702)", "(idGrupo, Descripcion, idCamarero, idGrupoPadre, OrdenGrupos) values (701, 'Bebidas T', 0, 0, 1), (702, 'Refrescos T', 0, 701, 1)");
             Fila("articulo_generico", "idArticuloGenerico in (711, 712, 713)", "(idArticuloGenerico, Descripcion, Tipo_Articulo, TipoCombinado, SolPrecio) values (711, 'Cola T', 'V', 'N', 1), (712, 'Agua T', 'V', 'N', null), (713, 'Hielo T', 'C', 'N', null)");
             Fila("desglose", "idGrupo in (701, 702)", "(idGrupo, idArticulo, orden) values (701, 712, 1), (701, 711, 2), (702, 711, 1)");
-            Fila("camareros", "idCamarero in (721, 722)", "(idCamarero, Descripcion, Autorizacion, Imagen, FotoGrande) values (721, 'Ana T', 1, 'ana.png', ''), (722, 'Luis T', 0, '', 'luis.jpg')");
+            Fila("camareros", "idCamarero in (721, 722)", "(idCamarero, Descripcion, Autorizacion, Imagen, FotoGrande, Password) values (721, 'Ana T', 1, 'ana.png', '', 'clave721'), (722, 'Luis T', 0, '', 'luis.jpg', 'clave722')");
         }
 
         [Fact]
@@ -68,6 +68,22 @@ namespace Tests
             string ruta = LANTAVIASingleton.Instance.getRutaImgsHTTP();
             Assert.Equal(new[] { ruta + "/camareros/ana.png", ruta + "/empleados/luis.jpg" }, camareros.Select(c => c.Imagen));
             Assert.Equal(new[] { 1, 0 }, camareros.Select(c => c.Autorizacion));
+            // El JSON de /Mobile/Camareros no lleva las contraseñas
+            Assert.DoesNotContain("clave72", Newtonsoft.Json.JsonConvert.SerializeObject(camareros));
+        }
+
+        // Guardar un valor en una clave del registro que aún no existe la crea
+        [Fact]
+        public void SetValor_en_una_clave_nueva_la_crea()
+        {
+            var parametros = LANTAVIASingleton.Instance.Parametros;
+            string clave = @"SOFTWARE\LANTAVIA\FrontOffice\Pruebas";
+            try
+            {
+                parametros.SetValor("Valor", "7", clave);
+                Assert.Equal(7, parametros.getValorInt("Valor", clave));
+            }
+            finally { Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(clave, false); }
         }
 
         [Fact]

@@ -121,13 +121,13 @@ namespace Tests
             Cocina();
             Central("insert into fo_imppantalla (idEmpresa, idRestaurante, idTPV, idTicket, idLinea, idImpresora, idArticulo, Descripcion, idTipoPlato, Cantidad, Marcado) values " +
                     "(1, 1, 1, 801, 7, 1, 14, 'Vino', 3, 1, 1), (1, 1, 1, 801, 8, 1, 14, 'Vino', 2, 1, 0)");
-            Fila("fo_imppantalla", "idTicket = 801", "(idTPV, idTicket, idArticulo, Marcado, Servido) values (1, 801, 14, 1, 0), (1, 801, 14, 0, 0)");
+            Fila("fo_imppantalla", "idTicket = 801", "(idTPV, idTicket, idArticulo, idTipoPlato, Marcado, Servido) values (1, 801, 14, 2, 1, 0), (1, 801, 14, 2, 0, 0), (1, 801, 14, 3, 1, 0)");
 
             ArticulosMarchar.ServirArticulosCocina(_ticket, 804, EnEspanol(ArticulosMarchar.GetArticulosServir, _ticket).Where(a => a.idArticulo == 14 && a.idTipoPlato == 2).ToList());
 
             Assert.Equal("5:1:804", LeerCentral("select group_concat(concat(idLinea, ':', Servido, ':', idCamareroServido)) from fo_imppantalla where idArticulo = 14 and Servido = 1"));
             Assert.Equal("1", LeerCentral("select count(*) from fo_imppantalla where date(HoraServido) = curdate()"));
-            Assert.Equal("1:804,0:", AccesoDatos.QueryScalar<string>("select string_agg(Servido || ':' || coalesce(idCamareroServido::text, ''), ',' order by Marcado desc) from fo_imppantalla where idTicket = 801"));
+            Assert.Equal("1:804,0:,0:", AccesoDatos.QueryScalar<string>("select string_agg(Servido || ':' || coalesce(idCamareroServido::text, ''), ',' order by Marcado desc, idTipoPlato) from fo_imppantalla where idTicket = 801"));
             var servidos = EnEspanol(ArticulosMarchar.GetArticulosServidos, _ticket);
             Assert.Equal(new[] { "== ENTRANTES ==", "2 x Vino", "== PRIMEROS ==", "1 x Merluza" }, servidos.Select(a => a.Descripcion));
             Assert.Equal("Luis", servidos[1].NombreCamarero);

@@ -151,6 +151,31 @@ namespace Tests
             menu.BorraPlatoMenu(new escandallos { ID = new escandallos.escandallosPk { idArticulo = 604, idArticuloGenerico = 606 } }, 1);
             Assert.Equal(0m, menu.GetLinSubTicket(606).Single().Cantidad);
             Assert.Equal(0m, menu.GetLinSubTicket_Desglose(606).Single().Cantidad);
+            // Quitar dos sopas repartidas en dos sublíneas deja las dos a 0
+            AccesoDatos.ExecuteNonQuery("insert into linsubticket (idTicket, idTPV, idLinea, idArticuloGenerico, ArtRefMenu, Cantidad) values (@p0, @p1, @p2, 605, 1, 1)", "", menu.ID.idTicket, menu.ID.idTPV, menu.ID.idLinea);
+            menu.BorraPlatoMenu(new escandallos { ID = new escandallos.escandallosPk { idArticulo = 604, idArticuloGenerico = 605 } }, 2);
+            Assert.Equal(new[] { 0m, 0m }, menu.GetLinSubTicket(605).Select(l => l.Cantidad.Value));
+        }
+
+        // Sin grupo de tarifas en el ticket ni tarifa para el formato, se toma la tarifa por defecto
+        // del grupo del punto de venta
+        [Fact]
+        public void BuscaTarifaFormatosPorTicket_sin_grupo_usa_el_del_punto_de_venta()
+        {
+            Fila("GrupoTarifas", "Grupo=600", "(Grupo, PorDefecto, IVA) values (600, 699, 10)");
+            cabticket ticket = Abrir(601);
+            ticket.GrupoTarifas = 0;
+            Assert.Equal(601, ticket.BuscaTarifaFormatosPorTicket(601));
+        }
+
+        // La cuenta de la mesa 601 está recogida en el ticket de la mesa 603 de otra sala: abrir la
+        // 601 da ese ticket
+        [Fact]
+        public void AbrirMesa_con_la_cuenta_recogida_en_otra_sala_da_ese_ticket()
+        {
+            Fila("cabticket", "idTPV=1 and idTicket in (699001, 699002)", "(idTPV, idTicket, idMesa, idSala, idPV, Cerrado, idUnTicket, idUnTPV) values "
+                + "(1, 699001, 603, 602, 601, 0, 0, 0), (1, 699002, 601, 601, 601, 0, 699001, 1)");
+            Assert.Equal(699001, Abrir(601).ID.idTicket);
         }
 
         [Fact]

@@ -155,11 +155,25 @@ namespace Tests
             Assert.Equal(new[] { "Uso socket libre 18189", "Reaprovecho socket 18188" }, log.Where(l => l.Contains("socket")));
         }
 
+        // Sin instancias no se puede enviar; Log y los errores solo se escriben, y en segundo plano el
+        // fallo llega al callback como una petición sin respuesta (null)
         [Fact]
         public void Sin_instancias_no_se_puede_enviar()
         {
-            var e = Assert.ThrowsAny<Exception>(() => new VB6().EjecutaInstruccionVB6("Ping", new Hashtable()));
+            var vb6 = new VB6();
+            var e = Assert.ThrowsAny<Exception>(() => vb6.EjecutaInstruccionVB6("Ping", new Hashtable()));
             Assert.Equal("No hay ninguna instancia disponible", e.Message);
+            var log = ConLog(() =>
+            {
+                vb6.Log("Sin FrontOffice");
+                vb6.TrhowErrorVB6("Fallo", "Detalle");
+            });
+            Assert.Contains(log, l => l.StartsWith("EjecutaInstruccionVB6: error(") && l.Contains("mensaje:Fallo"));
+            IDictionary respuesta = new Hashtable();
+            var hecho = new ManualResetEventSlim();
+            vb6.EjecutaInstruccionVB6Async("Ping", new Hashtable(), r => { respuesta = r; hecho.Set(); });
+            Assert.True(hecho.Wait(5000));
+            Assert.Null(respuesta);
         }
     }
 }

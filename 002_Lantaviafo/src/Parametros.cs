@@ -18,15 +18,15 @@ namespace Lantavia.fo
         {
             RegistryKey claveDestino = null;
 
-            // Both read and write choose the hive from the same flag; the key must already exist
-            // when writing, because OpenSubKey returns null for a missing key.
+            // Both read and write choose the hive from the same flag; a missing key is created
+            // when writing.
             if (usar_current_user)
             {
-                claveDestino = Registry.CurrentUser.OpenSubKey(claveRegistro, true);
+                claveDestino = Registry.CurrentUser.CreateSubKey(claveRegistro);
             }
             else
             {
-                claveDestino = Registry.LocalMachine.OpenSubKey(claveRegistro, true);
+                claveDestino = Registry.LocalMachine.CreateSubKey(claveRegistro);
             }
 
             claveDestino.SetValue(parametro, valor);

@@ -63,7 +63,7 @@ namespace Lantavia.fo
                     // Only an "ok" reply that reads as true adds the instance; a missing or false
                     // value returns false without logging.
                     if (AccesoDatos.ToBoolean(respuesta_ping["ok"], false)) {
-                        SocketsVB6.Add(socket);
+                        lock (SocketsVB6) SocketsVB6.Add(socket);
                         return true;
                     }
                 }
@@ -145,13 +145,13 @@ namespace Lantavia.fo
 
             IDictionary retorno = new System.Collections.Hashtable();
             // The result is captured in a closure and handed to the callback only after the task
-            // finishes; without a callback the result is discarded.
+            // finishes (null when the request failed); without a callback the result is discarded.
             var task = new System.Threading.Tasks.Task(() => {
                 retorno = EjecutaInstruccionVB6(accion, param);
             });
             task.Start();
             if (callback != null) task.ContinueWith((x) => {
-                callback(retorno);
+                callback(x.Exception == null ? retorno : null);
             });
         }
 
@@ -287,16 +287,16 @@ namespace Lantavia.fo
                     }
                 }
 
-                // With no instance and no restart callback the request fails here; with a
-                // callback, the callback runs and the request falls through to the event or
-                // console path below.
+                // With no instance and no restart callback the request fails here, except a Log or
+                // error report; with a callback, the callback runs and the request falls through
+                // to the event or console path below, as Log and error do.
                 if (socket == null)
                 {
                     if (action_reiniciar != null)
                     {
                         action_reiniciar();
                     }
-                    else
+                    else if (accion != "Log" && accion != "error")
                     {
                         throw new Exception("No hay ninguna instancia disponible");
                     }

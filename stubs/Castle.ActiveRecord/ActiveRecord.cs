@@ -31,6 +31,9 @@ namespace Castle.ActiveRecord
     public class PropertyAttribute : Attribute
     {
         public bool NotNull { get; set; }
+        // A column that is also in the key is written once, as part of the key (see Writable).
+        public bool Insert { get; set; } = true;
+        public bool Update { get; set; } = true;
     }
 
     [AttributeUsage(AttributeTargets.Property)]

@@ -190,9 +190,9 @@ namespace Lantavia.fo.Tablas {
                 "                      i.idTPV={idTPV} and i.idTicket={idTicket} and \r\n" +
                 "                      ifnull(i.Marcado, 0)=1 and\r\n" +
                 "                      i.idImpresora != 0 and i.idArticulo != 0\r\n" +
-                "                group by i.idArticulo, i.Descripcion, left(i.HoraMarcado, 5), i.idLinea, i.idTipoPlato\r\n" +
+                "                group by i.idArticulo, i.Descripcion, left(i.HoraMarcado, 16), i.idLinea, i.idTipoPlato\r\n" +
                 "                order by case when ifnull(maetpt.orden, 0) = 0 then 9999 else maetpt.orden end, \r\n" +
-                "                         i.idLinea, left(i.HoraMarcado, 5), i.Descripcion";
+                "                         i.idLinea, left(i.HoraMarcado, 16), i.Descripcion";
             q = q.Replace("{idEmpresa}", LANTAVIASingleton.Instance.Empresa.ToString());
             q = q.Replace("{idRestaurante}", LANTAVIASingleton.Instance.Restaurante.ToString());
             q = q.Replace("{idTPV}", ticket.ID.idTPV.ToString());
@@ -231,9 +231,9 @@ namespace Lantavia.fo.Tablas {
                 "                      i.idTPV={idTPV} and i.idTicket={idTicket} and \r\n" +
                 "                      ifnull(i.Servido, 0)=1 and\r\n" +
                 "                      i.idImpresora != 0 and i.idArticulo != 0\r\n" +
-                "                group by i.idArticulo, i.Descripcion, left(i.HoraServido, 5), i.idLinea, i.idTipoPlato\r\n" +
+                "                group by i.idArticulo, i.Descripcion, left(i.HoraServido, 16), i.idLinea, i.idTipoPlato\r\n" +
                 "                order by case when ifnull(maetpt.orden, 0) = 0 then 9999 else maetpt.orden end, \r\n" +
-                "                         i.idLinea, left(i.HoraServido, 5), i.Descripcion";
+                "                         i.idLinea, left(i.HoraServido, 16), i.Descripcion";
             q = q.Replace("{idEmpresa}", LANTAVIASingleton.Instance.Empresa.ToString());
             q = q.Replace("{idRestaurante}", LANTAVIASingleton.Instance.Restaurante.ToString());
             q = q.Replace("{idTPV}", ticket.ID.idTPV.ToString());
@@ -294,10 +294,9 @@ namespace Lantavia.fo.Tablas {
                 q = q.Replace("{idCamareroServido}", idCamarero.ToString());
                 AccesoDatos.ExecuteNonQuery(q, AccesoDatos.ConnectionStringBackOffice);
 
-                // After the SQL update, sent and unserved rows of the article are also saved
-                // through the entity layer. This filter does not check the dish type, and it finds
-                // only rows the update left unchanged.
-                foreach (fo_imppantalla i in fo_imppantalla.GetEntidades(ticket.ID.idTPV, ticket.ID.idTicket, "isnull(Servido,0)=0 and isnull(Marcado,0)=1 and idArticulo=" + o.idArticulo.ToString(), "")) {
+                // After the SQL update, sent and unserved rows of the article and dish type are
+                // also saved through the entity layer.
+                foreach (fo_imppantalla i in fo_imppantalla.GetEntidades(ticket.ID.idTPV, ticket.ID.idTicket, "isnull(Servido,0)=0 and isnull(Marcado,0)=1 and idArticulo=" + o.idArticulo.ToString() + " and isnull(idTipoPlato,0)=" + o.idTipoPlato.ToString(), "")) {
                     i.Servido = 1;
                     i.HoraServido = DateTime.Now;
                     i.idCamareroServido = idCamarero;

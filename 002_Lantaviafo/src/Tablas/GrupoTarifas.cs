@@ -23,7 +23,7 @@ namespace Lantavia.fo.Tablas
         /// <summary>
         /// Assigned key: Grupo must be set before saving, because no value is generated.
         /// </summary>
-        [Property, PrimaryKey(PrimaryKeyType.Assigned)]
+        [PrimaryKey(PrimaryKeyType.Assigned)]
         public int Grupo { get { return _Grupo; } set { _Grupo = value; } }
         [Property]
         public int? PorDefecto { get { return _PorDefecto; } set { _PorDefecto = value; } }

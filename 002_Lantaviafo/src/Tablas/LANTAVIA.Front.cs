@@ -314,13 +314,13 @@ namespace Lantavia.fo.Tablas
             get;
             set;
         }
-        [Castle.ActiveRecord.PropertyAttribute()]
+        [Castle.ActiveRecord.PropertyAttribute(Insert = false, Update = false)]
         public int idArticulo
         {
             get { return _idArticulo; }
             set { _idArticulo = value; }
         }
-        [Castle.ActiveRecord.PropertyAttribute()]
+        [Castle.ActiveRecord.PropertyAttribute(Insert = false, Update = false)]
         public int tarifa
         {
             get { return _tarifa; }
@@ -481,7 +481,7 @@ namespace Lantavia.fo.Tablas
 
         }
 
-        [Castle.ActiveRecord.PropertyAttribute(), Castle.ActiveRecord.PrimaryKey(Castle.ActiveRecord.PrimaryKeyType.Native)]
+        [Castle.ActiveRecord.PrimaryKey(Castle.ActiveRecord.PrimaryKeyType.Native)]
         public int idTipoPlato
         {
             get { return _idTipoPlato; }

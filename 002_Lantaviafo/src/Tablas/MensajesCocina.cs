@@ -83,7 +83,6 @@ namespace Lantavia.fo.Tablas{
 		#region Miembros de Acceso a Datos
 
 		private int _idMensaje;
-		[Property]
 		[PrimaryKey(PrimaryKeyType.Native)]
 		public int idMensaje
 		{

@@ -17,7 +17,7 @@ namespace Lantavia.fo.Tablas
 
             int camareroComandero = GetCamareroComandero(deviceSerialNumber);
             //Cogemos las mesas que tenga bloqueadas el camarero.
-            String stSQL = "select idTPV, idTicket from cabticket where cerrado=0 and idCamareroBloq = "+camareroComandero;
+            String stSQL = "select idTPV, idTicket from cabticket where (cerrado=0 or cerrado=2) and idCamareroBloq = "+camareroComandero;
             var tickets = AccesoDatos.QueryDynamicList(stSQL, "");
             foreach (var ticket in tickets)
             {

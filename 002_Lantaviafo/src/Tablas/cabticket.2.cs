@@ -125,7 +125,7 @@ namespace Lantavia.fo.Tablas
             }
 
             /* Recogida con la mesa abierta */
-            var recogida = AccesoDatos.QueryDynamic("select cbtick.idMesa,cabticket.idSala  From cabticket "+
+            var recogida = AccesoDatos.QueryDynamic("select cbtick.idMesa,cbtick.idSala  From cabticket "+
                 " inner join cabticket as cbTick on cabTicket.idunticket=cbtick.idTicket and cabticket.iduntpv=cbtick.idtpv "+
                 " where cabticket.idMesa = " + ticket.idMesa + " and cabticket.idSala=" + ticket.idSala + " And Not cabticket.idunticket = 0 And cabticket.iduncerrado Is Null ", "");
             /* mesa abierta con recogida activada */

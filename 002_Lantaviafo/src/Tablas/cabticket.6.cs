@@ -18,6 +18,7 @@ namespace Lantavia.fo.Tablas
         public int BuscaTarifaFormatosPorTicket(int idFormato)
         {
             int tarifa = 0;
+            var grupo_tarifas = this.GrupoTarifas;
 
             // Busca si hay una tarifa con formato específico para el ticket
             tarifa = StoredProcedures.sp_BuscaTarifa(ID.idTicket, PuntoVenta, idFormato);
@@ -25,7 +26,6 @@ namespace Lantavia.fo.Tablas
             // Si no hay entradas en TicketDetalle para asignar tarifas por formato, entra por aqui
             // Si hay un formato e existe una línea en la tabla de tarifas por formato, coge esta tarifa
             if (tarifa == 0) { 
-                var grupo_tarifas = this.GrupoTarifas;
                 // When the ticket has no tariff group, the group of the point of sale is used
                 // instead.
                 if (grupo_tarifas == 0)
@@ -40,12 +40,12 @@ namespace Lantavia.fo.Tablas
             // Aqui todavía no tengo tarifa... miro la que esté en GrupoTarifas
             if (tarifa == 0)
             {
-                // This fallback checks the ticket's own GrupoTarifas, not the point of sale group
-                // found above; with no group, the first group by number supplies the default.
-                if (GrupoTarifas == 0)
+                // This fallback takes the default of the group found above (the ticket's or the
+                // point of sale's); with no group, the first group by number supplies the default.
+                if (grupo_tarifas == 0)
                     tarifa = AccesoDatos.QueryScalar<int>("select top 1 GrupoTarifas.PorDefecto from GrupoTarifas order by GrupoTarifas.Grupo");
                 else
-                    tarifa = AccesoDatos.QueryScalar<int>("select GrupoTarifas.PorDefecto from GrupoTarifas where GrupoTarifas.Grupo=" + GrupoTarifas.ToString());
+                    tarifa = AccesoDatos.QueryScalar<int>("select GrupoTarifas.PorDefecto from GrupoTarifas where GrupoTarifas.Grupo=" + grupo_tarifas.ToString());
             }
 
             return tarifa;

@@ -273,7 +273,7 @@ public int PuntoVenta { get { return idPV.GetValueOrDefault(); } set { idPV = va
                 bool blnImprimir = false;
                 // "S" or "P" always print. "A" prints only while TickImpreso is null or 0. Any
                 // other value, including null, prints nothing.
-                string impresion_parametro_mesa = AccesoDatos.QueryScalar<string>("select ImprimirTicket from tb_pv where idPV=" + this._idPV);
+                string impresion_parametro_mesa = AccesoDatos.QueryScalar<string>("select ImprimirTicket from tb_pv where idPV=" + this._idPV.GetValueOrDefault());
                 if (impresion_parametro_mesa == "S" || impresion_parametro_mesa == "P" )
                 {
                     blnImprimir = true;

@@ -90,7 +90,7 @@ namespace Lantavia.fo.Tablas
         /// Assigned key: idCamarero must be set before saving, because NHibernate does not generate
         /// it.
         /// </summary>
-        [Property, PrimaryKey(PrimaryKeyType.Assigned)]
+        [PrimaryKey(PrimaryKeyType.Assigned)]
         public int idCamarero { get { return _idCamarero; } set { _idCamarero = value; } }
         [Property]
         public string Descripcion { get { return _Descripcion; } set { _Descripcion = value; } }

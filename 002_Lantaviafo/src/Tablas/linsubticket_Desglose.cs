@@ -53,8 +53,7 @@ namespace Lantavia.fo.Tablas{
 			
 			#region sobrecarga de operadores
 			/// <summary>
-			/// Orden is not compared, so rows differing only in Orden count as equal here even
-			/// though the mapping keys on it. GetHashCode matches that.
+			/// Every key property is compared, Orden included. GetHashCode matches that.
 			/// </summary>
 			public override bool Equals(object obj)
 			{ 
@@ -67,7 +66,8 @@ namespace Lantavia.fo.Tablas{
 					&& idArticuloGenerico == t.idArticuloGenerico
 					&& ArtRefMenu == t.ArtRefMenu
 					&& Tipo_Plato == t.Tipo_Plato
-					&& idGrupo == t.idGrupo;
+					&& idGrupo == t.idGrupo
+					&& Orden == t.Orden;
 			}
 			
 			public override int GetHashCode()
@@ -78,7 +78,8 @@ namespace Lantavia.fo.Tablas{
 					^ idArticuloGenerico.GetHashCode()
 					^ ArtRefMenu.GetHashCode()
 					^ Tipo_Plato.GetHashCode()
-					^ idGrupo.GetHashCode();
+					^ idGrupo.GetHashCode()
+					^ Orden.GetHashCode();
 			}
 			#endregion
 		}

@@ -246,7 +246,7 @@ namespace Lantavia.fo.Tablas
             {
                 var cantOld = cantRestante;
                 cantRestante = cantRestante - l.Cantidad.GetValueOrDefault();
-                l.Cantidad = (l.Cantidad - cantOld);
+                l.Cantidad = (l.Cantidad - Math.Min(cantOld, l.Cantidad.GetValueOrDefault()));
                 l.CambiaCantidad(l.Cantidad.GetValueOrDefault());
                 // Stops once the requested quantity has been used up across the sub-lines of this
                 // menu article.

@@ -76,7 +76,7 @@ namespace Lantavia.fo.Tablas{
 		}
 
 		private int _idSala;
-		[Property]
+		[Property(Insert = false, Update = false)]
 		public int idSala
 		{
 			get
