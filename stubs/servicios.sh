@@ -7,7 +7,7 @@ RAIZ=$(cd "$(dirname "${BASH_SOURCE[0]}")/.." && pwd)
 RUN=${BACKEND_RUN:-/tmp/backend-run}
 mkdir -p "$RUN" && chmod 777 "$RUN"
 export MONO_REGISTRY_PATH=$RUN/registro MONO_IOMAP=all
-rm -rf "$MONO_REGISTRY_PATH" && bash "$RAIZ/stubs/registro.sh" "$RAIZ/002_Lantaviafo/FrontOffice.reg" "$MONO_REGISTRY_PATH"
+rm -rf "$MONO_REGISTRY_PATH" && bash "$RAIZ/stubs/registro.sh" "$RAIZ/Lantaviafo/FrontOffice.reg" "$MONO_REGISTRY_PATH"
 BBDD=${BACKEND_BBDD:-FrontOffice}   # another name keeps one run's database apart from another's
 sed -i "s#>FrontOffice</value>#>$BBDD</value>#" "$MONO_REGISTRY_PATH/LocalMachine/software/lantavia/frontoffice/values.xml"
 

@@ -1,6 +1,6 @@
 -- Example rows for the front-office SQL Server stand-in (PostgreSQL), so a user starting the
 -- programs sees data. Not loaded by the tests. Company 1, restaurant 1, TPV 1, skin 0 as in
--- 002_Lantaviafo/FrontOffice.reg.
+-- Lantaviafo/FrontOffice.reg.
 insert into tb_pv (idPV, Descripcion, sala, tarifa, TarifaFestivos, ImprimirTicket, VaPorMesa) values
   (1, 'Comedor', 1, 1, 0, 'S', 1),
   (2, 'Barra', 2, 2, 0, 'N', 0);
