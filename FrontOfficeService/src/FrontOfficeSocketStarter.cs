@@ -31,8 +31,6 @@ namespace FrontOfficeService
             try
             {
 
-                string pathAplicacion = Directory.GetParent(Application.ExecutablePath).FullName;
-
                 // FrontOfficeComandero
                 VB6 v = new VB6();
                 int instancias = LANTAVIASingleton.Instance.Parametros.getValorInt("InstanciasFrontOfficeComandero", "SOFTWARE\\LANTAVIA\\FrontOffice");

@@ -27,17 +27,15 @@ namespace FrontOfficeService
             Post["/prueba_post"] = x =>
             {
 
-                String json = "";
-                json = Request.Form.CodBarras;
+                String codBarras = Request.Form.CodBarras;
                 
-                return Response.AsJson(new { ok = true, data = json });
+                return Response.AsJson(new { ok = true, data = codBarras });
             };
 
             
             Get["/test"] = x =>
             {
-                String html = "";
-                html = "FrontOffice iniciando: " + LANTAVIASingleton.Instance.FrontOfficeIniciando();                
+                String html = "FrontOffice iniciando: " + LANTAVIASingleton.Instance.FrontOfficeIniciando();                
                 return html.ToHtml();
             };
 
@@ -84,9 +82,8 @@ namespace FrontOfficeService
 
         private dynamic pruebaPost(dynamic x)
         {
-            String json = "";
-            json = Request.Form.CodBarras;
-            return Response.AsJson(new { ok = true, data = json });
+            String codBarras = Request.Form.CodBarras;
+            return Response.AsJson(new { ok = true, data = codBarras });
         }
     }
 }

@@ -66,7 +66,7 @@ namespace FrontOfficeService
 			if (query.Contains(clave))
 			{
 				
-				if (typeof(T) == typeof(decimal) || typeof(T) == typeof(decimal) || typeof(T) == typeof(float) || typeof(T) == typeof(double) || typeof(T) == typeof(Double))
+				if (typeof(T) == typeof(decimal) || typeof(T) == typeof(float) || typeof(T) == typeof(double))
 					valor = stringToNumber<T>(query[clave]);
 				else
 					valor = query[clave];
@@ -76,8 +76,7 @@ namespace FrontOfficeService
 
 		static T stringToNumber<T>(string str)
 		{
-			var valorNum = Lantavia.fo.AccesoDatos.ToNumber(str.ToString(), false);
-			return (T)(valorNum);
+			return (T)Lantavia.fo.AccesoDatos.ToNumber(str, false);
 
 		}
 	}

@@ -95,7 +95,7 @@ namespace FrontOfficeService
                 formConfig.Log("Leyendo parámetros de HKEY_LOCAL_MACHINE...");
             }
 
-            bool mostrarVentana = !LANTAVIASingleton.Instance.ModoInstalacion;
+            bool ocultarVentana = !LANTAVIASingleton.Instance.ModoInstalacion;
 
             //*************************************************************************************
             // Ya podemos llamar al log.
@@ -104,7 +104,7 @@ namespace FrontOfficeService
             // In install mode the window stays visible. Otherwise it is hidden straight after
             // being shown.
             formConfig.Show();
-            if (mostrarVentana) formConfig.Hide();
+            if (ocultarVentana) formConfig.Hide();
 
             try
             {
@@ -134,7 +134,7 @@ namespace FrontOfficeService
                 formConfig.Log(ex.ToString());
                 // In install mode the window is already visible, so it is shown again only outside
                 // that mode.
-                if(mostrarVentana) formConfig.Show();
+                if(ocultarVentana) formConfig.Show();
             }
 
             // Runs a message loop with no main form, so closing the window does not end the

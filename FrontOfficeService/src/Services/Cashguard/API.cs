@@ -90,32 +90,30 @@ namespace FrontOfficeService.Services.Cashguard
 
             Get["/init"] = x =>
             {
-                CashguardSingleton.Resultado resultado = null;
-                resultado = CashguardSingleton.Instance.inicializaCashguard(_request.nombreTPV, _request.nombreCamarero);
+                CashguardSingleton.Resultado resultado = CashguardSingleton.Instance.inicializaCashguard(_request.nombreTPV, _request.nombreCamarero);
                 return Response.AsJson(resultado);
             };
 
             Get["/status"] = x =>
             {
-                CashguardSingleton.Status status = null;
-                status = CashguardSingleton.Instance.getStatus(_request);
+                CashguardSingleton.Status status = CashguardSingleton.Instance.getStatus(_request);
                 return Response.AsJson(status);
             };
 
             Get["/amountDue"] = x =>
             {
-                CashguardSingleton.Resultado o = null;
+                CashguardSingleton.Resultado resultado = null;
                 try
                 {
-                    o = CashguardSingleton.Instance.amountDue(_request);
+                    resultado = CashguardSingleton.Instance.amountDue(_request);
                 }
                 catch (Exception ex0)
                 {
-                    o = new CashguardSingleton.Resultado();
-                    o.ok = false;
-                    o.mensajeError = ex0.Message;
+                    resultado = new CashguardSingleton.Resultado();
+                    resultado.ok = false;
+                    resultado.mensajeError = ex0.Message;
                 }
-                return Response.AsJson(o);
+                return Response.AsJson(resultado);
             };
 
             Get["/claim"] = x =>

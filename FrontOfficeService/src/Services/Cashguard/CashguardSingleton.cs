@@ -48,8 +48,7 @@ namespace FrontOfficeService.Services.Cashguard
             public decimal importe { get; set; }
             public string factura {
                 get {
-                    var factura = idTPVTicket.ToString("000") + "-" + idTicket.ToString("00000000");
-                    return factura;
+                    return idTPVTicket.ToString("000") + "-" + idTicket.ToString("00000000");
                 }
             }
             public int importeFormateadoParaCashguard
@@ -99,8 +98,7 @@ namespace FrontOfficeService.Services.Cashguard
         private bool isLoggedIn = false;
         public Lazy<string> Puerto = new Lazy<string>(() =>
         {
-            string puerto = "";
-            puerto = LANTAVIASingleton.Instance.Parametros.GetValor("PuertoCajonInteligente", "SOFTWARE\\LANTAVIA\\FrontOffice");
+            string puerto = LANTAVIASingleton.Instance.Parametros.GetValor("PuertoCajonInteligente", "SOFTWARE\\LANTAVIA\\FrontOffice");
             if (puerto.Equals("") || AccesoDatos.ToInt(puerto, 0) == 0)
             {
                 throw new Exception("El número de puerto serie indicado no es correcto (" + puerto + ")");
@@ -126,7 +124,7 @@ namespace FrontOfficeService.Services.Cashguard
 
         private void CGIntegrationStatusEvent(int amount, short status, short mode)
         {
-            _status.importe = (decimal)amount / (decimal)100;
+            _status.importe = (decimal)amount / 100;
             _status.status = status;
             _status.mode = mode;
         }
@@ -169,7 +167,7 @@ namespace FrontOfficeService.Services.Cashguard
                 ErrorEventDelegate,
                 LevelWarningEventDelegate,
                 CashSessionEventDelegate, out returnValue, out extInfo);
-            if (returnValue != 0)
+            if (returnValue != CG_STATUS_OK)
             {
                 throw new Exception("No se han podido registrar los event listeners de Cashguard. Error:" + extInfo);
             }
@@ -187,7 +185,7 @@ namespace FrontOfficeService.Services.Cashguard
             short returnValue = 0;
             string extInfo = "";
             _cashGuard.InitCG("Type:RS232;Name:" + Puerto.Value, "", out returnValue, out extInfo);
-            if (returnValue != 0)
+            if (returnValue != CG_STATUS_OK)
             {
                 throw new Exception("No se ha podido iniciar la conexión con Cashguard. Error:" + extInfo);
             }
@@ -203,7 +201,7 @@ namespace FrontOfficeService.Services.Cashguard
             short returnValue = 0;
             string extInfo = "";
             _cashGuard.LoginCG(nombreTPV, nombreCamarero, out returnValue, out extInfo);
-            if (returnValue != 0)
+            if (returnValue != CG_STATUS_OK)
             {
                 throw new Exception("No se ha podido iniciar la conexión con Cashguard. Error:" + extInfo);
             }
@@ -310,7 +308,7 @@ namespace FrontOfficeService.Services.Cashguard
             if (_status.importe != 0)
             {
                 _cashGuard.RegretCG(1, out returnValue, out extInfo);
-                if (returnValue != 0)
+                if (returnValue != CG_STATUS_OK)
                 {
                     throw new Exception("Error al devolver el dinero al cliente: " + extInfo);
                 }
@@ -375,8 +373,8 @@ namespace FrontOfficeService.Services.Cashguard
         }
         public Resultado amountDue(Parametros parametros)
         {
-            short extInfo = 0;
-            string outInfo = "";
+            short returnValue = 0;
+            string extInfo = "";
             int importeNecesarioCompletarOperacion = 0;
             decimal importeIntroducido = 0;
             
@@ -390,13 +388,13 @@ namespace FrontOfficeService.Services.Cashguard
                 }
                 claim(parametros.idTPV);
                 importeIntroducido = _status.importe;
-                _cashGuard.AmountDueCG(parametros.importeFormateadoParaCashguard, parametros.factura, out importeNecesarioCompletarOperacion, out extInfo, out outInfo);
-                resultado.returnValue = extInfo;
+                _cashGuard.AmountDueCG(parametros.importeFormateadoParaCashguard, parametros.factura, out importeNecesarioCompletarOperacion, out returnValue, out extInfo);
+                resultado.returnValue = returnValue;
                 resultado.importeIntroducido = importeIntroducido;
                 resultado.importeCambio = 0 ;
                 resultado.importeNecesarioCompletarOperacion = (decimal)importeNecesarioCompletarOperacion/100;
-                resultado.ok = extInfo == 0;
-                resultado.mensajeError = outInfo;
+                resultado.ok = returnValue == CG_STATUS_OK;
+                resultado.mensajeError = extInfo;
                 resultado.status = _status;
                 if (resultado.ok)
                 {

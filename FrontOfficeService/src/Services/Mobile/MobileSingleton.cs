@@ -84,11 +84,11 @@ namespace FrontOfficeService.Services.Mobile
                 
                 foreach (dynamic tarifa in AccesoDatos.QueryDynamicList("select grupo_tarifas, tarifa from form_tar where formato=" + aux.idFormato))
                 {
-                    FormatoTarifa tt = new FormatoTarifa();
-                    tt.idGrupoTarifas = tarifa.grupo_tarifas;
-                    tt.idTarifa = tarifa.tarifa;
+                    FormatoTarifa formatoTarifa = new FormatoTarifa();
+                    formatoTarifa.idGrupoTarifas = tarifa.grupo_tarifas;
+                    formatoTarifa.idTarifa = tarifa.tarifa;
 
-                    aux.tarifas.Add(tt);
+                    aux.tarifas.Add(formatoTarifa);
                 }
                 
                 resultado.Add(aux);
@@ -126,15 +126,15 @@ namespace FrontOfficeService.Services.Mobile
 
             foreach (grupos grup in grupos.FindAll())
             {
-                ItemOrGroup głobal = new ItemOrGroup();
+                ItemOrGroup grupo = new ItemOrGroup();
 
-                resultado.Add(głobal);
+                resultado.Add(grupo);
 
-                głobal.ID = grup.idGrupo;
-                głobal.Name = grup.Descripcion;
+                grupo.ID = grup.idGrupo;
+                grupo.Name = grup.Descripcion;
 
-                głobal.Children = new List<ItemOrGroup>();
-                głobal.Type = "G"; // Grupo
+                grupo.Children = new List<ItemOrGroup>();
+                grupo.Type = "G"; // Grupo
 
                 foreach (object item in grupos.getElementosGrupo(grup.idGrupo))
                 {
@@ -143,23 +143,23 @@ namespace FrontOfficeService.Services.Mobile
                     {
                         Tablas.articulo_generico art = (Tablas.articulo_generico)item;
 
-                        ItemOrGroup naivas = new ItemOrGroup();
-                        naivas.ID = art.idArticuloGenerico;
-                        naivas.Name = art.Descripcion;
-                        naivas.Type = "A"; // Artículo
+                        ItemOrGroup hijo = new ItemOrGroup();
+                        hijo.ID = art.idArticuloGenerico;
+                        hijo.Name = art.Descripcion;
+                        hijo.Type = "A"; // Artículo
 
-                        głobal.Children.Add(naivas);
+                        grupo.Children.Add(hijo);
                     }
                     else if (item is Tablas.grupos)
                     {
-                        Tablas.grupos grup2 = (Tablas.grupos)item;
+                        Tablas.grupos subgrupo = (Tablas.grupos)item;
 
-                        ItemOrGroup naivas = new ItemOrGroup();
-                        naivas.ID = grup2.idGrupo;
-                        naivas.Name = grup2.Descripcion;
-                        naivas.Type = "G"; // Grupo
+                        ItemOrGroup hijo = new ItemOrGroup();
+                        hijo.ID = subgrupo.idGrupo;
+                        hijo.Name = subgrupo.Descripcion;
+                        hijo.Type = "G"; // Grupo
 
-                        głobal.Children.Add(naivas);
+                        grupo.Children.Add(hijo);
                     }
                 }
             }
@@ -195,21 +195,21 @@ namespace FrontOfficeService.Services.Mobile
 
                         foreach (formatos art_form in formatos.getFormatosArticulo(articulo.idArticuloGenerico))
                         {
-                            FormatoArticulo ffff = new FormatoArticulo();
-                            ffff.idFormato = art_form.ID.idFormato;
-                            ffff.PuedeCombinarse = art_form.PuedeCombinarse;
+                            FormatoArticulo formatoArticulo = new FormatoArticulo();
+                            formatoArticulo.idFormato = art_form.ID.idFormato;
+                            formatoArticulo.PuedeCombinarse = art_form.PuedeCombinarse;
 
-                            aux.formatos.Add(ffff);
+                            aux.formatos.Add(formatoArticulo);
                         }
 
                         aux.prices = new List<Precio>();
                         foreach (tarifas tarifa in tarifas.FindAllByProperty("idArticulo", articulo.idArticuloGenerico))
                         {
-                            Precio sdfdsf = new Precio();
-                            sdfdsf.idTarifa = tarifa.tarifa;
-                            sdfdsf.precio = tarifa.Precio;
+                            Precio precio = new Precio();
+                            precio.idTarifa = tarifa.tarifa;
+                            precio.precio = tarifa.Precio;
 
-                            aux.prices.Add(sdfdsf);
+                            aux.prices.Add(precio);
                         }
 
                         resultado.products.Add(aux);

@@ -354,7 +354,7 @@ namespace FrontOfficeService.Services.TPVPCLatente
             Log("Entra en iniciaCobro. " + _parametros.factura + ", idTransaccion:" + _parametros.idTransaccion.ToString());
             
             Resultado rs = new Resultado();
-            System.Text.StringBuilder RespuestaXML = new System.Text.StringBuilder(4096);
+            System.Text.StringBuilder respuestaXml = new System.Text.StringBuilder(4096);
 
             string importe = Lantavia.fo.AccesoDatos.ToStringNumber(_parametros.importe, "N2");
             
@@ -366,14 +366,14 @@ namespace FrontOfficeService.Services.TPVPCLatente
             {				
                 rs.intError = 0;
 				System.Threading.Thread.Sleep(2000); // Damos tiempo a que aparezca el diálogo del datafono.
-				RespuestaXML.Append(getXMLRespuestaFake(importe));				
+				respuestaXml.Append(getXMLRespuestaFake(importe));				
             }
             else
             {
                 try
                 {
                     Lantavia.fo.LANTAVIASingleton.Instance.Log("Inicia ClsTpvpcLatente.fnDllOperPinPad");
-                    rs.intError = ClienteTpvpcLatente.ClsTpvpcLatente.fnDllOperPinPad(importe, _parametros.factura, "PAGO", RespuestaXML, 4096);
+                    rs.intError = ClienteTpvpcLatente.ClsTpvpcLatente.fnDllOperPinPad(importe, _parametros.factura, "PAGO", respuestaXml, 4096);
                 }
                 catch (Exception ex)
                 {
@@ -383,7 +383,7 @@ namespace FrontOfficeService.Services.TPVPCLatente
                 }
             }
             Lantavia.fo.LANTAVIASingleton.Instance.Log("Sale de ClsTpvpcLatente.fnDllOperPinPad");
-            rs.RespuestaXML = RespuestaXML.ToString().ToString();
+            rs.RespuestaXML = respuestaXml.ToString();
 
             pararTPVPC();
 
