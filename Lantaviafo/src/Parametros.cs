@@ -85,16 +85,16 @@ namespace Lantavia.fo
         {
             get
             {
-                String puntero = GetValor("SesionAbierta", @"SOFTWARE\LANTAVIA\FrontOffice\Fecha");
-                return Int32.Parse(puntero);
+                String valor = GetValor("SesionAbierta", @"SOFTWARE\LANTAVIA\FrontOffice\Fecha");
+                return Int32.Parse(valor);
             }
         }
         public int SesionActual
         {
             get
             {
-                String puntero = GetValor("SesionActual", CLAVE_REGISTRO_FRONT);
-                return Int32.Parse(puntero);
+                String valor = GetValor("SesionActual", CLAVE_REGISTRO_FRONT);
+                return Int32.Parse(valor);
             }
         }
         public DateTime FechaActual
@@ -102,8 +102,7 @@ namespace Lantavia.fo
             get
             {
                 String fecha = GetValor("FechaActual", @"SOFTWARE\LANTAVIA\FrontOffice\Fecha");
-                DateTime f = DateTime.Parse(fecha);
-                return f;
+                return DateTime.Parse(fecha);
             }
         }
         #endregion

@@ -219,16 +219,16 @@ namespace Lantavia.fo
                     // Only a busy instance already handling the same action and parameters is
                     // reused, so a repeated request joins that work instead of taking another
                     // instance.
-                    foreach (SocketsVB6 su in this.SocketsVB6)
+                    foreach (SocketsVB6 instancia in this.SocketsVB6)
                     {
-                        if (!su._zombie)
+                        if (!instancia._zombie)
                         {
-                            if (su.estaOcupado())
+                            if (instancia.estaOcupado())
                             {
-                                if (su.esMismaPeticion(accion, param))
+                                if (instancia.esMismaPeticion(accion, param))
                                 {
-                                    LANTAVIASingleton.Instance.Log("Reaprovecho socket " + su.IP.Port);
-                                    socket = su;
+                                    LANTAVIASingleton.Instance.Log("Reaprovecho socket " + instancia.IP.Port);
+                                    socket = instancia;
                                     break;
                                 }
                             }
@@ -240,10 +240,10 @@ namespace Lantavia.fo
                 // so no other terminal can claim it later.
                 if (socket == null && ordermanSnr != 0)
                 {
-                    foreach (SocketsVB6 su in this.SocketsVB6)
+                    foreach (SocketsVB6 instancia in this.SocketsVB6)
                     {
-                        if (!su._zombie && !su._tiene_comanderos_asignados && !su.estaOcupado()) {
-                            socket = su;
+                        if (!instancia._zombie && !instancia._tiene_comanderos_asignados && !instancia.estaOcupado()) {
+                            socket = instancia;
                             socket._tiene_comanderos_asignados = true;
                             // The binding is added only after the lookup above found none, so this
                             // key is not yet present.
@@ -257,14 +257,14 @@ namespace Lantavia.fo
                 // buscamos un socket libre
                 if (socket == null)
                 {
-                    foreach (SocketsVB6 su in this.SocketsVB6)
+                    foreach (SocketsVB6 instancia in this.SocketsVB6)
                     {
-                        if (!su._zombie)
+                        if (!instancia._zombie)
                         { 
-                        if (!su.estaOcupado())
+                        if (!instancia.estaOcupado())
                         {
-                            LANTAVIASingleton.Instance.Log("Uso socket libre " + su.IP.Port);
-                            socket = su;
+                            LANTAVIASingleton.Instance.Log("Uso socket libre " + instancia.IP.Port);
+                            socket = instancia;
                             break;
                             }
                         }
@@ -277,11 +277,11 @@ namespace Lantavia.fo
                     // When every instance is busy, the loop keeps the last non-zombie one in the
                     // list, not the first, and the log line reports the main socket's port.
                     if (SocketVB6 != null) {
-                        foreach (SocketsVB6 su in this.SocketsVB6)
+                        foreach (SocketsVB6 instancia in this.SocketsVB6)
                         {
-                            if (!su._zombie) {
+                            if (!instancia._zombie) {
                                 LANTAVIASingleton.Instance.Log("Todos están ocupados, uso socket principal " + this.SocketVB6.IP.Port);
-                                socket = su;
+                                socket = instancia;
                             }
                         }
                     }
@@ -351,7 +351,7 @@ namespace Lantavia.fo
             Console.WriteLine(log);
             DiccionarioNET p = new DiccionarioNET();
             p.Add("Log", log);
-            IDictionary retorno = this.EjecutaInstruccionVB6("Log", p);
+            this.EjecutaInstruccionVB6("Log", p);
         }
 
         public void TrhowErrorVB6(string mensaje, string error)
@@ -359,7 +359,7 @@ namespace Lantavia.fo
             var parametros = new DiccionarioNET();
             parametros.Add("mensaje", mensaje);
             parametros.Add("error", error);
-            IDictionary retorno = this.EjecutaInstruccionVB6("error", parametros);
+            this.EjecutaInstruccionVB6("error", parametros);
         }
 
 

@@ -98,11 +98,11 @@ namespace Castle.ActiveRecord
         public readonly List<Column> Properties = new List<Column>();
         public readonly bool Native;
         public readonly bool Composite;
-        private readonly Func<DbConnection> conexion;
+        private readonly Func<DbConnection> crearConexion;
 
         public Mapping(Type t, Func<DbConnection> connectionFactory)
         {
-            conexion = connectionFactory;
+            crearConexion = connectionFactory;
             var ar = (ActiveRecordAttribute)t.GetCustomAttributes(typeof(ActiveRecordAttribute), false).FirstOrDefault();
             Table = ar != null && ar.Table != null ? ar.Table : t.Name;
             foreach (PropertyInfo p in t.GetProperties(BindingFlags.Public | BindingFlags.Instance))
@@ -141,7 +141,7 @@ namespace Castle.ActiveRecord
 
         public DbConnection Open()
         {
-            DbConnection c = conexion();
+            DbConnection c = crearConexion();
             c.Open();
             return c;
         }

@@ -70,11 +70,11 @@ namespace Lantavia.fo.Tablas{
             // If the ticket is given, ticket.ID must be non-null. Its ids are concatenated into
             // the SQL.
             returnList = AccesoDatos.Query<MensajesCocina>(_sql);
-            MensajesCocina _oMens = new MensajesCocina();
-            _oMens._idMensaje = 0;
-            _oMens._Texto = AccesoDatos.Traduce("Mensaje manual");
+            MensajesCocina mensajeManual = new MensajesCocina();
+            mensajeManual._idMensaje = 0;
+            mensajeManual._Texto = AccesoDatos.Traduce("Mensaje manual");
             
-            returnList.Add(_oMens);
+            returnList.Add(mensajeManual);
             
             return returnList;
 		}

@@ -73,7 +73,7 @@ namespace Lantavia.fo.Tablas{
             {
                 // Excludes generic articles of combined type 'M' and rows with Mostrar other than
                 // 1. The order by Posicion, then Descripcion, is kept by the Where filter.
-                var _sql = "" +
+                var _sql =
                 "select escandallos.* from escandallos " +
                 " inner join articulo_generico on escandallos.idarticulogenerico=articulo_generico.idarticulogenerico " +
                 " where not articulo_generico.TipoCombinado='M' " +
@@ -84,7 +84,7 @@ namespace Lantavia.fo.Tablas{
             // Calls over 300 ms are logged with their arguments, and this includes only the
             // in-memory filter.
             var sw = Stopwatch.StartNew();
-            var _ret_val = _platos_menus.Where(x => x.ID.idArticulo == idArticuloMenu && x.Tipo_Plato == tipoPlato).Select(x => x).ToList();
+            var _ret_val = _platos_menus.Where(x => x.ID.idArticulo == idArticuloMenu && x.Tipo_Plato == tipoPlato).ToList();
             sw.Stop();
             if (sw.ElapsedMilliseconds > 300) LANTAVIASingleton.Instance.Log(sw.Elapsed.ToString() + " - GetPlatosMenu idArticuloMenu:" + idArticuloMenu.ToString() + ", tipoPlato:" + tipoPlato.ToString());
             return _ret_val;

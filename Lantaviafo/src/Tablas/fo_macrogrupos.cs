@@ -15,7 +15,7 @@ namespace Lantavia.fo.Tablas {
         /// Keyed by idMacrogrupo only, not by company or restaurant. It is never cleared and has no
         /// locking, so group changes are not seen until restart.
         /// </summary>
-        private static Dictionary<int, IList<grupos>> _cache_ElementosGrupo = new Dictionary<int, IList<grupos>>();
+        private static Dictionary<int, IList<grupos>> _cache_GruposMacrogrupo = new Dictionary<int, IList<grupos>>();
 
         [CompositeKey]
         public fo_macrogruposPk ID { get; set; }
@@ -41,8 +41,8 @@ namespace Lantavia.fo.Tablas {
         /// order.
         /// </summary>
         public IList<grupos> getGrupos() {
-            if (_cache_ElementosGrupo.ContainsKey(ID.idMacrogrupo)) {
-                return _cache_ElementosGrupo[ID.idMacrogrupo];
+            if (_cache_GruposMacrogrupo.ContainsKey(ID.idMacrogrupo)) {
+                return _cache_GruposMacrogrupo[ID.idMacrogrupo];
             }
 
             string sql = @"select grupos.* 
@@ -60,8 +60,8 @@ namespace Lantavia.fo.Tablas {
             sql = sql.Replace("{idRestaurante}", LANTAVIASingleton.Instance.Restaurante.ToString());
             sql = sql.Replace("{idMacrogrupo}", ID.idMacrogrupo.ToString());
             var r = AccesoDatos.Query<grupos>(sql, "");
-            if (!_cache_ElementosGrupo.ContainsKey(ID.idMacrogrupo)) {
-                _cache_ElementosGrupo[ID.idMacrogrupo] = r;
+            if (!_cache_GruposMacrogrupo.ContainsKey(ID.idMacrogrupo)) {
+                _cache_GruposMacrogrupo[ID.idMacrogrupo] = r;
             }
 
             return r;
@@ -82,8 +82,7 @@ namespace Lantavia.fo.Tablas {
             if (order != "") {
                 sql += " order by " + order;
             }
-            var r = AccesoDatos.Query<fo_macrogrupos>(sql, "");
-            return r;
+            return AccesoDatos.Query<fo_macrogrupos>(sql, "");
         }
 
         /// <summary>

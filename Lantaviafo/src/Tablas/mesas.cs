@@ -40,8 +40,7 @@ namespace Lantavia.fo.Tablas{
         public static mesas Find(mesasPk ID)
         {
             // First throws when no table matches. TryFind turns that into null.
-            var _em = FindAll().Where(m => m._ID.idMesa == ID.idMesa && m.ID.idSala == ID.idSala).First();
-            return _em; 
+            return FindAll().Where(m => m._ID.idMesa == ID.idMesa && m.ID.idSala == ID.idSala).First();
         }
         /// <summary>
         /// Returns null on any exception from Find, including a failed first load of the cache.
