@@ -238,8 +238,7 @@ namespace Lantavia.fo.Tablas
             
             // The scalar returned by the procedure is passed straight back to the caller, and 0 is
             // the default if the query gives no value.
-            int result = AccesoDatos.QueryScalar<int>(instruccion, 0, string.Empty);
-            return result;
+            return AccesoDatos.QueryScalar<int>(instruccion, 0, string.Empty);
         }
 
     }

@@ -21,8 +21,8 @@ namespace Lantavia.fo.Tablas
                                                     "From cabticket Where idMesa = " + mesa.ToString() +
                                                      " And idSala=" + sala.ToString() +
                                                      " and (cerrado = 0 or cerrado=2) ");
-            var cabticket = lstCabticket.FirstOrDefault();
-            if (cabticket != null)
+            var ticketAbierto = lstCabticket.FirstOrDefault();
+            if (ticketAbierto != null)
             {
                 // A local open ticket is only re-checked against the back office when this device
                 // talks to the central server. Otherwise the open local ticket alone means the
@@ -32,8 +32,8 @@ namespace Lantavia.fo.Tablas
                     var cerrado = AccesoDatos.QueryDynamic("select cerrado from fo_cabticket " +
                                                              " where idEmpresa=" + LANTAVIASingleton.Instance.Empresa +
                                                              " and idRestaurante=" + LANTAVIASingleton.Instance.Restaurante +
-                                                             " and idTPV=" + cabticket.ID.idTPV +
-                                                             " and idTicket=" + cabticket.ID.idTicket, AccesoDatos.ConnectionStringBackOffice);
+                                                             " and idTPV=" + ticketAbierto.ID.idTPV +
+                                                             " and idTicket=" + ticketAbierto.ID.idTicket, AccesoDatos.ConnectionStringBackOffice);
                     // If the back office cannot be read, the table is reported as occupied rather
                     // than free.
                     if (!cerrado.ok)
@@ -47,9 +47,9 @@ namespace Lantavia.fo.Tablas
                         //Aquí se entra para comprobar que el ticket no ha sido hecho por cualquier teclado remoto. Se chequea la propiedad IDCamareroBLOQ.
                         //Las propiedades iniciales son IDCamareroBloq = Null y HoraSeleccion Vacía. Se modifican cuandos se hace la asignación de camarero mediante el clik del botón de camareros, y si
                         //la asignación se hace desde el servidor de comanda individual a través del mismo botón camareros.
-                        if (cabticket.idCamareroBloq.GetValueOrDefault(0) != 0)
+                        if (ticketAbierto.idCamareroBloq.GetValueOrDefault(0) != 0)
                         {
-                            throw new Exception("Esta mesa está bloqueada por el camarero " + AccesoDatos.QueryScalar<String>("select Descripcion from camareros where idCamarero=" + cabticket.idCamareroBloq.GetValueOrDefault(0), null));
+                            throw new Exception("Esta mesa está bloqueada por el camarero " + AccesoDatos.QueryScalar<String>("select Descripcion from camareros where idCamarero=" + ticketAbierto.idCamareroBloq.GetValueOrDefault(0), null));
                         }
 
                         String strError = "";
@@ -60,7 +60,7 @@ namespace Lantavia.fo.Tablas
                         }
                         // After importing, execution falls through to the central lookup below, so
                         // the result comes from the back office state.
-                        cabticket.ImportarTicket(cabticket.ID.idTPV, cabticket.ID.idTicket, deviceSerialNumber);
+                        ticketAbierto.ImportarTicket(ticketAbierto.ID.idTPV, ticketAbierto.ID.idTicket, deviceSerialNumber);
                     }
                     else
                     {
@@ -256,19 +256,17 @@ namespace Lantavia.fo.Tablas
         {
             // DayOfWeek runs Sunday=0 to Saturday=6, so adding one gives Sunday=1 through
             // Saturday=7, matching the diasemana numbering used in desc_horas.
-            int toDayDate = (int)DateTime.Today.DayOfWeek;
-            toDayDate = toDayDate + 1;
+            int diaSemana = (int)DateTime.Today.DayOfWeek;
+            diaSemana = diaSemana + 1;
             // Times are compared as HHmm integers, e.g. 14:05 becomes 1405. Ordering by idTPV
             // descending makes a row for this terminal win over the idTPV=0 row that applies to
             // all terminals. If nothing matches, the result is 0.
-            decimal descHoraDia = AccesoDatos.QueryScalar<decimal>("select Porcentaje From desc_horas" +
-                                " where diasemana=" + toDayDate +
+            return AccesoDatos.QueryScalar<decimal>("select Porcentaje From desc_horas" +
+                                " where diasemana=" + diaSemana +
                                 " and HoraInicio<=" + DateTime.Now.ToString("HHmm") +
                                 " and HoraFin>=" + DateTime.Now.ToString("HHmm") +
                                 "      and (idTPV=" + ID.idTPV +
                                 " or idTPV=0) order by idTPV desc ", 0);
-
-            return descHoraDia;
         }
     }
 }

@@ -84,19 +84,19 @@ namespace Lantavia.fo.Tablas
 
         public void ImprimirCocina(string evento, int _idCamarero, int ordermanSnr)
         {
-            var eic = new Dictionary<string, object>();
-            eic["idTPV"] = this.ID.idTPV;
-            eic["idTicket"] = this.ID.idTicket;
-            eic["idCamarero"] = _idCamarero;
-            eic["evento"] = evento;
-            eic["OrdermanSnr"] = ordermanSnr;
+            var parametros = new Dictionary<string, object>();
+            parametros["idTPV"] = this.ID.idTPV;
+            parametros["idTicket"] = this.ID.idTicket;
+            parametros["idCamarero"] = _idCamarero;
+            parametros["evento"] = evento;
+            parametros["OrdermanSnr"] = ordermanSnr;
 
             if (AccesoDatos.ToInt(LANTAVIASingleton.Instance.Parametros.GetValor("OrdermanUsarSiemprePVSecundario", "SOFTWARE\\LANTAVIA\\FrontOffice"), 0) == 1)
             {
-                eic["forzar_usar_pv_secundario"] = "S";
+                parametros["forzar_usar_pv_secundario"] = "S";
             }
 
-            LANTAVIASingleton.Instance.VB6.EjecutaInstruccionVB6(eic);
+            LANTAVIASingleton.Instance.VB6.EjecutaInstruccionVB6(parametros);
             // The cached lines are dropped so the next access reloads them after the external
             // component has run.
             _lineasTicket = null;
@@ -108,14 +108,14 @@ namespace Lantavia.fo.Tablas
             // changes what gets executed.
             var method = new System.Diagnostics.StackTrace().GetFrame(0).GetMethod().Name;
 
-            var eic = new Dictionary<string, object>();
-            eic["idTPV"] = idTPV;
-            eic["idTicket"] = idTicket;
-            eic["OrdermanSnr"] = deviceSerialNumber;
+            var parametros = new Dictionary<string, object>();
+            parametros["idTPV"] = idTPV;
+            parametros["idTicket"] = idTicket;
+            parametros["OrdermanSnr"] = deviceSerialNumber;
 
             LANTAVIASingleton.Instance.Log("Importando ticket " + idTPV.ToString("000") + "-" + idTicket.ToString("00000000"));
 
-            var r = LANTAVIASingleton.Instance.VB6.EjecutaInstruccionVB6(method, eic);
+            LANTAVIASingleton.Instance.VB6.EjecutaInstruccionVB6(method, parametros);
 
             LANTAVIASingleton.Instance.Log("Fin Importando ticket " + idTPV.ToString("000") + "-" + idTicket.ToString("00000000"));
         }
@@ -147,16 +147,16 @@ namespace Lantavia.fo.Tablas
                 }
             }
 
-            var eic = new Dictionary<string, object>();
-            eic["idTPV"] = idTPV;
-            eic["idTicket"] = idTicket;
-            eic["restar_stock"] = restar_stock;
-            eic["OrdermanSnr"] = deviceSerialNumber;
-            eic["liberar_mesa"] = liberar_mesa ? "S" : "N";
+            var parametros = new Dictionary<string, object>();
+            parametros["idTPV"] = idTPV;
+            parametros["idTicket"] = idTicket;
+            parametros["restar_stock"] = restar_stock;
+            parametros["OrdermanSnr"] = deviceSerialNumber;
+            parametros["liberar_mesa"] = liberar_mesa ? "S" : "N";
 
             LANTAVIASingleton.Instance.Log("Exportando ticket " + sticket);
 
-            LANTAVIASingleton.Instance.VB6.EjecutaInstruccionVB6(eic);
+            LANTAVIASingleton.Instance.VB6.EjecutaInstruccionVB6(parametros);
 
             LANTAVIASingleton.Instance.Log("Fin Exportando ticket " + sticket);
         }
@@ -164,13 +164,13 @@ namespace Lantavia.fo.Tablas
         
         public bool VerifTicketLock(int idSala, int idMesa, out string mensaje, int deviceSerialNumber, int idCamarero)
         {
-            var eic = new Dictionary<string, object>();
-            eic["idSala"] = idSala;
-            eic["idMesa"] = idMesa;
-            eic["OrdermanSnr"] = deviceSerialNumber;
-            eic["idCamarero"] = idCamarero;
+            var parametros = new Dictionary<string, object>();
+            parametros["idSala"] = idSala;
+            parametros["idMesa"] = idMesa;
+            parametros["OrdermanSnr"] = deviceSerialNumber;
+            parametros["idCamarero"] = idCamarero;
             
-            var r = LANTAVIASingleton.Instance.VB6.EjecutaInstruccionVB6(eic);
+            var r = LANTAVIASingleton.Instance.VB6.EjecutaInstruccionVB6(parametros);
 
             mensaje = "";
 

@@ -107,8 +107,7 @@ namespace Lantavia.fo.Tablas
             // Cantidad 2 is kept.
             if (excluirLineasCobradas)
                 select += " and isnull(pagado,0) <> isnull(Cantidad,0) ";
-            var lineas = AccesoDatos.Query<linticket>(select, "", false);
-            return lineas;
+            return AccesoDatos.Query<linticket>(select, "", false);
         }
 
         public decimal GetImportePendienteCobro()
@@ -163,8 +162,7 @@ namespace Lantavia.fo.Tablas
         /// <returns></returns>
         public static IList<cabticket> GetTicketAbiertos(int mesa = 0, bool importar = false, int deviceSerialNumber = 0)
         {
-            string where = "";
-            where = " c.Cerrado=0";
+            string where = " c.Cerrado=0";
             if (mesa != 0)
                 where = where + " and c.idMesa=" + mesa.ToString();
             if (importar)
@@ -175,7 +173,7 @@ namespace Lantavia.fo.Tablas
                     {
                         // Only tickets whose last terminal differs from this one are imported, so
                         // tickets opened on this terminal are not pulled back over the local copy.
-                        var cs = AccesoDatos.QueryDynamicList(@"select c.idTPV, c.idTicket 
+                        var ticketsCentral = AccesoDatos.QueryDynamicList(@"select c.idTPV, c.idTicket 
  from maemes
  inner join fo_cabticket c on c.idEmpresa=maemes.empresa and c.idRestaurante=maemes.restaurante and
                               c.idTPV=maemes.idTPV and c.idTicket=maemes.idTicket and " + where + @"
@@ -183,7 +181,7 @@ namespace Lantavia.fo.Tablas
       and maemes.restaurante=" + LANTAVIASingleton.Instance.Restaurante.ToString() + @"
       and maemes.idUltTPV!=" + LANTAVIASingleton.Instance.TPV.ToString(),
 AccesoDatos.ConnectionStringBackOffice);
-                        foreach (var c in cs)
+                        foreach (var c in ticketsCentral)
                         {
                             new cabticket().ImportarTicket(c.idTPV, c.idTicket, deviceSerialNumber);
                         }
@@ -219,16 +217,16 @@ AccesoDatos.ConnectionStringBackOffice);
                         // The server is queried with the row-value list "(idTPV,idTicket),(...)"
                         // built from the local open tickets; this only runs when at least one
                         // local ticket is open, since an empty "in ()" list is skipped.
-                        var s = @"select c.idTPV, c.idTicket from fo_cabticket c where c.idEmpresa=" + LANTAVIASingleton.Instance.Empresa.ToString() + @"
+                        var sql = @"select c.idTPV, c.idTicket from fo_cabticket c where c.idEmpresa=" + LANTAVIASingleton.Instance.Empresa.ToString() + @"
       and c.idRestaurante=" + LANTAVIASingleton.Instance.Restaurante.ToString() + @"
       and c.cerrado!=0 
       and (idTPV, idTicket) in (" + tickets + ")";
-                        var ss = AccesoDatos.QueryDynamicList(s, AccesoDatos.ConnectionStringBackOffice);
-                        foreach (var c in ss)
+                        var cerradosEnServidor = AccesoDatos.QueryDynamicList(sql, AccesoDatos.ConnectionStringBackOffice);
+                        foreach (var c in cerradosEnServidor)
                         {
                             LANTAVIASingleton.Instance._log("Cerrando ticket en local (" + c.idTPV.ToString("000") + "-" + c.idTicket.ToString("00000000") + ")");
-                            s = "update cabticket set cerrado=1 where idTPV=" + c.idTPV + " and idTicket=" + c.idTicket;
-                            AccesoDatos.ExecuteNonQuery(s);
+                            sql = "update cabticket set cerrado=1 where idTPV=" + c.idTPV + " and idTicket=" + c.idTicket;
+                            AccesoDatos.ExecuteNonQuery(sql);
                         }
                     }
                 }

@@ -39,14 +39,14 @@ namespace Lantavia.fo.Tablas
                 // Only releases the table row if this terminal (idTPVLock = current TPV) holds the
                 // lock, so a lock taken by another terminal is left alone. Values are concatenated
                 // into the SQL text; all are ints taken from the singleton and this ticket.
-                string comando_sql_ExportarMesa = "update maemes set idTPVLock=0, idCamareroLock=null, OrdermanSNRLock=null where empresa=" +
+                string comando_sql_LiberarMesa = "update maemes set idTPVLock=0, idCamareroLock=null, OrdermanSNRLock=null where empresa=" +
                     LANTAVIASingleton.Instance.Empresa + " and       restaurante=" + LANTAVIASingleton.Instance.Restaurante +
                     " and       sala=" + idSala + " and mesa=" + idMesa +
                     " and       idTPVLock=" + LANTAVIASingleton.Instance.TPV;
                 // Runs against the back office connection, not the local database, so it only
                 // makes sense when ComCentral(0) reports communication; with no link the table
                 // stays locked there until a later unlock.
-                AccesoDatos.ExecuteNonQuery(comando_sql_ExportarMesa, AccesoDatos.ConnectionStringBackOffice);
+                AccesoDatos.ExecuteNonQuery(comando_sql_LiberarMesa, AccesoDatos.ConnectionStringBackOffice);
             }
         }
         //#11443

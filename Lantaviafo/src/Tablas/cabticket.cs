@@ -117,7 +117,7 @@ public int PuntoVenta { get { return idPV.GetValueOrDefault(); } set { idPV = va
         /// to pay. It then renumbers, exports and prints. Returns a freshly loaded copy of the
         /// ticket, not this instance.
         /// </summary>
-        public cabticket Cobrar(camareros camarero, List<formaspago> formas_pago, int ordermanSnr, Dictionary<linticket, decimal> lineasCobrarAgrupadasCantidad = null, decimal cambio = 0.0M, decimal entrega = 0.0M, enumMetodosPago metodoPago = enumMetodosPago.Junto, int idTransaccion = 0, bool blnForzarImpresionTicketCliente = false, Func<bool> getImprimirPorBlueetoothFunc = null, Func<string,bool> imprimeTicketPorBlueetoothFunc = null)
+        public cabticket Cobrar(camareros camarero, List<formaspago> formas_pago, int ordermanSnr, Dictionary<linticket, decimal> lineasCobrarAgrupadasCantidad = null, decimal cambio = 0.0M, decimal entrega = 0.0M, enumMetodosPago metodoPago = enumMetodosPago.Junto, int idTransaccion = 0, bool blnForzarImpresionTicketCliente = false, Func<bool> getImprimirPorBluetoothFunc = null, Func<string,bool> imprimeTicketPorBluetoothFunc = null)
         {
             if (camarero == null)
             {
@@ -133,12 +133,11 @@ public int PuntoVenta { get { return idPV.GetValueOrDefault(); } set { idPV = va
                 foreach (linticket linea_ticket in lineasTicket) { lineasCobrarAgrupadasCantidad.Add(linea_ticket, linea_ticket.Cantidad.GetValueOrDefault() - linea_ticket.pagado.GetValueOrDefault()); }
             }
 
-	        int num_ticket_cobros = 0;
 	        bool ticketCerrado = false;
 
 	        string sql = "";
     	
-	        int f = 0;
+	        int idSubCobro = 0;
 	        int idFormaPagoCobrada = 0;
 
             //alamacenamos el valor de subtail ticket, se puede dar el caso de cobrar en dos dispositivos a la vez y que tenga el mismo id de subticket.
@@ -148,17 +147,17 @@ public int PuntoVenta { get { return idPV.GetValueOrDefault(); } set { idPV = va
             StoredProcedures.sp_addCabCobros(ID.idTicket, ID.idTPV, idSubTicket, cambio, entrega, (int)metodoPago);
 
             //Agregamos las líneas de cobros, una por forma de pago
-            foreach (formaspago i in formas_pago)
+            foreach (formaspago forma_pago in formas_pago)
             {
                 // Payment lines are numbered from 1 within this sub-ticket, in the order of
                 // formas_pago.
-                f = f + 1;
-                StoredProcedures.sp_addCobros(ID.idTicket, ID.idTPV, idSubTicket,f, i.idFormaPago, i.importe, LANTAVIASingleton.Instance.Parametros.Divisa, AccesoDatos.ToInt(LANTAVIASingleton.Instance.Parametros.TPVCobro), LANTAVIASingleton.Instance.Parametros.SubSesion, 0, camarero.idCamarero, idTransaccion);
+                idSubCobro = idSubCobro + 1;
+                StoredProcedures.sp_addCobros(ID.idTicket, ID.idTPV, idSubTicket,idSubCobro, forma_pago.idFormaPago, forma_pago.importe, LANTAVIASingleton.Instance.Parametros.Divisa, AccesoDatos.ToInt(LANTAVIASingleton.Instance.Parametros.TPVCobro), LANTAVIASingleton.Instance.Parametros.SubSesion, 0, camarero.idCamarero, idTransaccion);
                 // Keeps the first payment method in list order; the receipt is printed with it.
                 // With an empty list it stays 0.
                 if (idFormaPagoCobrada == 0)
 	            {
-                    idFormaPagoCobrada = i.idFormaPago;
+                    idFormaPagoCobrada = forma_pago.idFormaPago;
 	            }
             }
 
@@ -258,9 +257,9 @@ public int PuntoVenta { get { return idPV.GetValueOrDefault(); } set { idPV = va
             Hashtable tablaImpresionBluetooth = null;
 
             // Bluetooth output is only considered when the caller supplies this callback.
-            if (getImprimirPorBlueetoothFunc != null)
+            if (getImprimirPorBluetoothFunc != null)
             {
-                imprimir_bluetooth = getImprimirPorBlueetoothFunc();
+                imprimir_bluetooth = getImprimirPorBluetoothFunc();
             }
 
             // Forcing prints the payment ticket whatever the point-of-sale setting says.
@@ -273,12 +272,12 @@ public int PuntoVenta { get { return idPV.GetValueOrDefault(); } set { idPV = va
                 bool blnImprimir = false;
                 // "S" or "P" always print. "A" prints only while TickImpreso is null or 0. Any
                 // other value, including null, prints nothing.
-                string impresion_parametro_mesa = AccesoDatos.QueryScalar<string>("select ImprimirTicket from tb_pv where idPV=" + this._idPV.GetValueOrDefault());
-                if (impresion_parametro_mesa == "S" || impresion_parametro_mesa == "P" )
+                string imprimir_ticket_pv = AccesoDatos.QueryScalar<string>("select ImprimirTicket from tb_pv where idPV=" + this._idPV.GetValueOrDefault());
+                if (imprimir_ticket_pv == "S" || imprimir_ticket_pv == "P" )
                 {
                     blnImprimir = true;
                 }
-                else if (impresion_parametro_mesa == "A" && (this.TickImpreso == null || this.TickImpreso == 0))
+                else if (imprimir_ticket_pv == "A" && (this.TickImpreso == null || this.TickImpreso == 0))
                 {
                     blnImprimir = true;
                 }
@@ -289,12 +288,12 @@ public int PuntoVenta { get { return idPV.GetValueOrDefault(); } set { idPV = va
                 }
             }
 
-            if (imprimir_bluetooth && imprimeTicketPorBlueetoothFunc != null && tablaImpresionBluetooth != null)
+            if (imprimir_bluetooth && imprimeTicketPorBluetoothFunc != null && tablaImpresionBluetooth != null)
             {
                 // In Bluetooth mode the old engine returns the ticket text under "Texto" instead
                 // of printing it.
                 string textoImpresion = (string)tablaImpresionBluetooth["Texto"];
-                imprimeTicketPorBlueetoothFunc(textoImpresion);   
+                imprimeTicketPorBluetoothFunc(textoImpresion);   
             }
 
             // Drops the cached lines so later reads pick up the new paid amounts.
@@ -304,8 +303,7 @@ public int PuntoVenta { get { return idPV.GetValueOrDefault(); } set { idPV = va
             // The paid amounts and the closed flag were changed through SQL, not through this
             // instance. Its fields still hold the values from before the payment, so the ticket is
             // read again from the database.
-            cabticket ticket = cabticket.Find(ID.idTPV, ID.idTicket);
-            return ticket;
+            return cabticket.Find(ID.idTPV, ID.idTicket);
         }
 
         #region "Entorno VB6"
@@ -390,7 +388,7 @@ public int PuntoVenta { get { return idPV.GetValueOrDefault(); } set { idPV = va
             tabla["idTicket"] = ticket;
             tabla["OrdermanSnr"] = deviceSerialNumber;
 
-            IDictionary respuesta = LANTAVIASingleton.Instance.VB6.EjecutaInstruccionVB6<Dictionary<string, object>>(tabla);
+            LANTAVIASingleton.Instance.VB6.EjecutaInstruccionVB6<Dictionary<string, object>>(tabla);
         }
         public void ReasignaNumeracion(int ticket, int tpv, int deviceSerialNumber)
         {
@@ -398,7 +396,7 @@ public int PuntoVenta { get { return idPV.GetValueOrDefault(); } set { idPV = va
             tabla["idTPV"] = tpv;
             tabla["idTicket"] = ticket;
             tabla["OrdermanSnr"] = deviceSerialNumber;
-            IDictionary respuesta = LANTAVIASingleton.Instance.VB6.EjecutaInstruccionVB6<Dictionary<string, object>>(tabla);
+            LANTAVIASingleton.Instance.VB6.EjecutaInstruccionVB6<Dictionary<string, object>>(tabla);
         }
         public void TicketPteEnviar(int ticket, int tpv)
         {
@@ -450,7 +448,7 @@ public int PuntoVenta { get { return idPV.GetValueOrDefault(); } set { idPV = va
             tabla["idTicket"] = ticket;
             // Sent as the text "True" or "False", not as a boolean.
             tabla["anulacion"] = anulacion.ToString();
-            IDictionary respuesta = LANTAVIASingleton.Instance.VB6.EjecutaInstruccionVB6(nombreMetodoActual,tabla);
+            LANTAVIASingleton.Instance.VB6.EjecutaInstruccionVB6(nombreMetodoActual,tabla);
 	    }
 
         /// <summary>
@@ -465,7 +463,7 @@ public int PuntoVenta { get { return idPV.GetValueOrDefault(); } set { idPV = va
             tabla["idTicket"] = ticket;
             tabla["idCajon"] = cajon;
             tabla["idCamarero"] = camarero;
-            IDictionary respuesta = LANTAVIASingleton.Instance.VB6.EjecutaInstruccionVB6(nombreMetodoActual, tabla);
+            LANTAVIASingleton.Instance.VB6.EjecutaInstruccionVB6(nombreMetodoActual, tabla);
     	}
 
         /// <summary>
@@ -488,7 +486,7 @@ public int PuntoVenta { get { return idPV.GetValueOrDefault(); } set { idPV = va
             tabla["idMesa"] = mesa;
             tabla["OrdermanSnr"] = deviceSerialNumber;
             tabla["idCamarero"] = camarero.idCamarero;
-            IDictionary respuesta = LANTAVIASingleton.Instance.VB6.EjecutaInstruccionVB6(nombreMetodoActual, tabla);
+            LANTAVIASingleton.Instance.VB6.EjecutaInstruccionVB6(nombreMetodoActual, tabla);
         }
 
         public string EstablecerTipoDocumento(int deviceSerialNumber)
@@ -521,8 +519,8 @@ public int PuntoVenta { get { return idPV.GetValueOrDefault(); } set { idPV = va
 
             // A table counts as occupied if any ticket on it has cerrado 0 or 2. The check only
             // applies when the query reports ok.
-            dynamic dr_mesa_libre  = AccesoDatos.QueryDynamic(@"select count(*) as n From cabticket Where idMesa = " + idMesaNueva.ToString() + @" and       (cerrado = 0 or cerrado=2) ");
-            if (dr_mesa_libre.ok && dr_mesa_libre.n > 0)
+            dynamic dr_mesa_ocupada = AccesoDatos.QueryDynamic(@"select count(*) as n From cabticket Where idMesa = " + idMesaNueva.ToString() + @" and       (cerrado = 0 or cerrado=2) ");
+            if (dr_mesa_ocupada.ok && dr_mesa_ocupada.n > 0)
             {
                 mensaje = "La mesa " + idMesaNueva.ToString() + " está ocupada";
                 return false;

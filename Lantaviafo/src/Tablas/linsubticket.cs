@@ -85,7 +85,7 @@ namespace Lantavia.fo.Tablas{
         {
             // Breakdown rows match on the full sub-line key. idGrupo narrows them when given. If
             // there are no rows, the result is an empty list.
-            var lin = "select * from linsubticket_Desglose " +
+            var sql = "select * from linsubticket_Desglose " +
                 " where idLinea=" + ID.idLinea.ToString() +
                 " and idTicket=" + ID.idTicket.ToString() +
                 " and idTPV=" + ID.idTPV.ToString() +
@@ -93,10 +93,9 @@ namespace Lantavia.fo.Tablas{
                 " and ArtRefMenu=" + ID.ArtRefMenu.ToString();
             if(idGrupo != null)
             {
-                lin += " and idGrupo = " + idGrupo.ToString();
+                sql += " and idGrupo = " + idGrupo.ToString();
             }
-            var linsubticket_Desgloses = AccesoDatos.Query<linsubticket_Desglose>(lin);
-            return linsubticket_Desgloses;
+            return AccesoDatos.Query<linsubticket_Desglose>(sql);
         }
 
         /// <summary>
@@ -136,16 +135,15 @@ namespace Lantavia.fo.Tablas{
 		public static List<linsubticket> GetLinSubTickets(int _idTPV, int _idTicket, int _idLinea, int? _idArticuloGenerico = null)
 		{
             // When no generic article is given, this returns every sub-line of the ticket line.
-            var lin = "select * from linsubticket " +
+            var sql = "select * from linsubticket " +
                 " where idLinea=" + _idLinea.ToString() +
                 " and idTicket=" + _idTicket.ToString() +
                 " and idTPV=" + _idTPV.ToString();
             if(_idArticuloGenerico != null)
             {
-                lin += " and idArticuloGenerico=" + _idArticuloGenerico.ToString();
+                sql += " and idArticuloGenerico=" + _idArticuloGenerico.ToString();
             }
-            var linsubtickets = AccesoDatos.Query<linsubticket>(lin);
-            return linsubtickets;
+            return AccesoDatos.Query<linsubticket>(sql);
 		}
 		
         /// <summary>
@@ -154,14 +152,13 @@ namespace Lantavia.fo.Tablas{
         /// </summary>
         public static linsubticket GetLinSubTicket(int _idLinea,int _idTPV,int _idTicket,int _idArticuloGenerico, int _artRefMenu)
         {
-            var lin = "select * from LinSubTicket " +
+            var sql = "select * from LinSubTicket " +
                 " where idLinea=" + _idLinea.ToString() +
                 " and idTicket=" + _idTicket.ToString() +
                 " and idTPV=" + _idTPV.ToString() +
                 " and idArticuloGenerico=" + _idArticuloGenerico.ToString() +
                 " and ArtRefMenu=" + _artRefMenu.ToString();
-            var linsubticket = AccesoDatos.Query<linsubticket>(lin).FirstOrDefault();
-            return linsubticket;
+            return AccesoDatos.Query<linsubticket>(sql).FirstOrDefault();
         }
         #endregion
 

@@ -94,28 +94,27 @@ namespace Lantavia.fo.Tablas{
 		{
             // Each null filter is left out. With only line, ticket and TPV set, this returns every
             // breakdown row of the ticket line.
-            var lin = "select * from LinSubTicket_Desglose " +
+            var sql = "select * from LinSubTicket_Desglose " +
                 " where idLinea=" + _idLinea.ToString() +
                 " and idTicket=" + _idTicket.ToString() +
                 " and idTPV=" + _idTPV.ToString();
             if(_idArticuloGenerico != null)
             {
-                lin += " and idArticuloGenerico=" + _idArticuloGenerico.ToString();
+                sql += " and idArticuloGenerico=" + _idArticuloGenerico.ToString();
             }
             if(_artRefMenu != null)
             {
-                lin += " and ArtRefMenu=" + _artRefMenu.ToString();
+                sql += " and ArtRefMenu=" + _artRefMenu.ToString();
             }
             if(_tipoPlato != null)
             {
-                lin += " and Tipo_Plato=" + _tipoPlato.ToString();
+                sql += " and Tipo_Plato=" + _tipoPlato.ToString();
             }
             if(_idGrupo != null)
             {
-                lin += " and idGrupo=" + _idGrupo.ToString();
+                sql += " and idGrupo=" + _idGrupo.ToString();
             }
-            var linsubticket_Desgloses = AccesoDatos.Query<linsubticket_Desglose>(lin);
-            return linsubticket_Desgloses;
+            return AccesoDatos.Query<linsubticket_Desglose>(sql);
 		}
 		
         /// <summary>
@@ -124,7 +123,7 @@ namespace Lantavia.fo.Tablas{
         /// </summary>
         public static linsubticket_Desglose GetLinSubTicket_Desglose(int _idLinea, int _idTicket, int _idTPV, int _idArticuloGenerico, int _artRefMenu = 0, int _tipoPlato = 0, int? _idGrupo = null)
         {
-            var lin = "select * from LinSubTicket_Desglose " +
+            var sql = "select * from LinSubTicket_Desglose " +
                 " where idLinea=" + _idLinea.ToString() +
                 " and idTicket=" + _idTicket.ToString() +
                 " and idTPV=" + _idTPV.ToString() +
@@ -133,10 +132,9 @@ namespace Lantavia.fo.Tablas{
                 " and Tipo_Plato=" + _tipoPlato.ToString();
             if(_idGrupo != null)
             {
-                lin += " and idGrupo=" + _idGrupo.ToString();
+                sql += " and idGrupo=" + _idGrupo.ToString();
             }
-            var linsubticket_Desglose = AccesoDatos.Query<linsubticket_Desglose>(lin).FirstOrDefault();
-            return linsubticket_Desglose;
+            return AccesoDatos.Query<linsubticket_Desglose>(sql).FirstOrDefault();
         }
         #endregion
 

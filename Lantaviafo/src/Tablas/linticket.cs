@@ -59,11 +59,9 @@ namespace Lantavia.fo.Tablas
 
         public decimal GetImportePendienteCobro()
         {
-            decimal total;
             // Unpaid units times price, with nulls counted as 0. For example, (3 - 1) * 2.50 =
             // 5.00.
-            total = (Cantidad.GetValueOrDefault() - pagado.GetValueOrDefault()) * Precio.GetValueOrDefault();
-            return total;
+            return (Cantidad.GetValueOrDefault() - pagado.GetValueOrDefault()) * Precio.GetValueOrDefault();
         }
 
         public linticket BorraModificador(Modificador modificador, bool borrarLinSubTicket = true)
@@ -77,10 +75,10 @@ namespace Lantavia.fo.Tablas
             {
                 // Sub-lines are matched by this line's own article, with null treated as 0, and
                 // not by the modifier.
-                var lsbs = GetLinSubTicket(idArticuloGenerico: AccesoDatos.ToInt(idArticulo, 0));
-                foreach (linsubticket t in lsbs)
+                var sublineas = GetLinSubTicket(idArticuloGenerico: AccesoDatos.ToInt(idArticulo, 0));
+                foreach (linsubticket sublinea in sublineas)
                 {
-                    t?.Delete();
+                    sublinea?.Delete();
                 }
             }
             return this;
@@ -120,7 +118,7 @@ namespace Lantavia.fo.Tablas
         {
             //Si el modificador tiene un artículo asociado, lo añado a la línea sólo si es un modificador.
             //esto es para evitar artículos modificadores asociados a ingredientes.
-            var ht = new Dictionary<string, object>()
+            var parametros = new Dictionary<string, object>()
             {
                 {"idTPV",ID.idTPV },
                 {"idTicket",ID.idTicket },
@@ -129,7 +127,7 @@ namespace Lantavia.fo.Tablas
                 {"idModificador",modificador.ID.idModificador },
                 {"actualizarLinea", actualizarLinea }
             };
-            var r = (IDictionary)LANTAVIASingleton.Instance.VB6.EjecutaInstruccionVB6(ht, "");
+            LANTAVIASingleton.Instance.VB6.EjecutaInstruccionVB6(parametros, "");
 
         }
 
@@ -158,25 +156,25 @@ namespace Lantavia.fo.Tablas
                 }
             }
 
-            var r = new Dictionary<string, object>
+            var parametros = new Dictionary<string, object>
             {
                 { "idTPV",ID.idTPV },
                 { "idTicket",ID.idTicket },
                 { "idLinea" ,ID.idLinea },
                 { "idCamarero" ,idCamarero }
             };
-            IDictionary r1 = LANTAVIASingleton.Instance.VB6.EjecutaInstruccionVB6(r, "");
+            IDictionary respuesta = LANTAVIASingleton.Instance.VB6.EjecutaInstruccionVB6(parametros, "");
 
             // If no message is returned, the caller's message is left unchanged.
-            if (r1.Contains("mensaje_usuario"))
+            if (respuesta.Contains("mensaje_usuario"))
             {
-                mensaje_usuario = r1["mensaje_usuario"].ToString();
+                mensaje_usuario = respuesta["mensaje_usuario"].ToString();
             }
 
             // A missing "ok" key counts as a refusal.
-            if (r1.Contains("ok"))
+            if (respuesta.Contains("ok"))
             {
-                return AccesoDatos.ToBoolean(r1["ok"], false);
+                return AccesoDatos.ToBoolean(respuesta["ok"], false);
             }
 
             return false;
@@ -189,7 +187,7 @@ namespace Lantavia.fo.Tablas
 
         public void AddSubLinTicket(int idArticuloGenerico, decimal cantidad, int idTipoPlato,
                     decimal aumentoPrecio, bool crearDesgloseGrupoCero = true,
-                    decimal aumentoPrecioOriginal = 0, int? GrupoCocina = null
+                    decimal aumentoPrecioOriginal = 0, int? grupoCocina = null
                     )
         {
             //Nuevo sistema de ingredientes
@@ -205,7 +203,7 @@ namespace Lantavia.fo.Tablas
             StoredProcedures.sp_AddSubLinTicket(ID.idLinea, ID.idTicket, ID.idTPV, idArticuloGenerico, aumentoPrecio,
                                         0, 0, idTipoPlato, 0, cantParaIngrediente,
                                         null, null, false, aumentoPrecio,
-                                        0, GrupoCocina);
+                                        0, grupoCocina);
 
             // Callers that build their own breakdown groups pass false so that no group 0 row is
             // added next to them.
