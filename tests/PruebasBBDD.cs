@@ -205,7 +205,7 @@ namespace Tests
             Assert.Equal(0, AccesoDatos.QueryScalar<int>("select count(*) from linsubticket_Desglose where idTicket = 781"));
             Assert.Null(linsubticket.GetLinSubTicket(1, 1, 781, 712, 0));
 
-            // idSala está en la clave y como propiedad (GAPS E13)
+            // idSala está en la clave y como propiedad
             var mesa = AccesoDatos.Query<mesas>("select * from mesas where idSala = 731").Single();
             mesa.Descripcion = "Cambiada";
             mesa.Save();

@@ -1,6 +1,6 @@
 -- Stand-in data: the central server's back-office schema (MySQL; loaded into MariaDB by
--- stubs/servicios.sh), only the tables and columns that the project's code reads or writes
--- (GAPS.md F5, back office). The real server holds many more.
+-- stubs/servicios.sh), only the tables and columns that the project's code reads or writes.
+-- The real server holds many more.
 
 -- Cabeceras de los tickets de todos los terminales, tal como los exporta cada FrontOffice
 create table fo_cabticket (

@@ -69,7 +69,7 @@ namespace FrontOfficeStandIn
             Console.WriteLine("[" + puerto + "] connection closed");
         }
 
-        // The reply keys each caller reads (GAPS.md B4), computed from the request.
+        // The reply keys each caller reads, computed from the request.
         static JObject Responder(string accion, JObject p)
         {
             var r = new JObject();
